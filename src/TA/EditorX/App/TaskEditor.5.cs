@@ -1,0 +1,163 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using TA.CustomControls;
+using TA.CustomControls.Hotkey;
+using TA.EditorX.Controller;
+using Automation.Common;
+using Automation.Core.Shared.Common;
+using TA.CustomControls.Common;
+using System.Data.Common;
+using System.Management;
+using System.IO;
+using System.Management.Instrumentation;
+using System.Web;
+using System.Media;
+using System.Web.Services;
+using Automation.Core.Editor.File;
+namespace TA.EditorX.App
+{
+    public partial class TaskEditor : Form
+    {
+        /// <summary>
+        /// Rebuilds the command tree as a flat list, so lines and expand buttons are hidden. Any
+        /// exception is swallowed and can leave the tree partly filled.
+        /// </summary>
+        private void LoadTaskTree()
+        {
+            try
+            {
+                //Add Tasks to Treeview
+                taskTree.ShowLines = false;
+                taskTree.ShowRootLines = false;
+                taskTree.ShowPlusMinus = false;
+                taskTree.Nodes.Clear();
+                taskTree.ImageList = taskController.GetGlobalIconList();
+    
+                Dictionary<string, int> sortedDictionary = new Dictionary<string, int>();
+                sortedDictionary = MyXmlMap.GetNewCollection(string.Empty);
+    
+                foreach(var treeNode in sortedDictionary)
+                {
+                    // The same index is used for the normal and selected image, so a node's icon
+                    // does not change when it is selected.
+                    TreeNode tnode = new TreeNode(treeNode.Key.ToString(), treeNode.Value,treeNode.Value);
+                    taskTree.Nodes.Add(tnode);
+                }
+    
+                // Sorting by node text after adding makes the order independent of the
+                // dictionary's enumeration order.
+                taskTree.Sort();
+            }
+            catch{}
+        }
+        
+        private void UpdateWindowTitle()
+        {
+            //Set the Window's Text
+            try
+            {
+                // With no active tab the title is left as it is.
+                if (taskTabs.ActiveTasklabel != null)
+                {    
+                    string aniWindowTextPrefix=taskTabs.ActiveTasklabel.Text;
+                    if (!string.IsNullOrEmpty(taskTabs.ActiveTasklabel.Task.FilePath))
+                    {
+                        if (taskTabs.ActiveTasklabel.Text.Contains("*"))
+                        {
+                            // Marks unsaved changes by putting the asterisk before the extension,
+                            // e.g. "C:\App\Tasks\a.txt" with application path "C:\App" shows as
+                            // "Tasks\a*.txt".
+                            aniWindowTextPrefix=(AppConstants.ElveRoTitle + " -" + taskTabs.ActiveTasklabel.Task.FilePath.Replace(Path.GetExtension(taskTabs.ActiveTasklabel.Task.FilePath), ("*" + Path.GetExtension(taskTabs.ActiveTasklabel.Task.FilePath))) + " [ " + AppConstants.ApplicationVersion + " ]").Replace(Routines.GetApplicationPath() + "\\", "");
+                        }
+                        else
+                        {
+                            aniWindowTextPrefix=(AppConstants.ElveRoTitle + " -" + taskTabs.ActiveTasklabel.Task.FilePath + " [ " + AppConstants.ApplicationVersion + " ]").Replace(Routines.GetApplicationPath() + "\\", "");
+                        }
+                    }
+                    else
+                    {
+                        // A task with no file path is titled by its tab label instead.
+                        aniWindowTextPrefix= AppConstants.ElveRoTitle + " - " + aniWindowTextPrefix + " [ " + AppConstants.ApplicationVersion + " ]";
+                    }
+                    this.Text = aniWindowTextPrefix;    
+                }
+            }
+            catch{}
+        }
+        private void ResetTreeSelection(object sender,TreeViewEventArgs e)
+        {
+            try
+            {
+                taskTree.SelectedNode = null;
+                taskTree.Focus();
+            }
+            catch { }
+        }
+
+        private void OnEditorIdle(object sender, EventArgs e)
+        {
+
+        }
+        #region "Highlighting"        
+        private void ApplyHighlightSetting()
+        {
+            try
+            {
+                // Pushes the tab's stored flag to the menu check and the viewer so both match the
+                // active tab.
+                bool CBSCommands = taskTabs.ActiveTasklabel.HighlighNonCBSCommands;
+                contextRenameMenuItem.Checked = CBSCommands;
+                taskTabs.ActiveTasklabel.HighlighNonCBSCommands = CBSCommands;
+                GetTaskViewer().HighlightNonCBSCommand(CBSCommands);
+            }
+            catch { }
+        }
+        /// <summary>
+        /// Not wrapped in try, so a null active tab throws here.
+        /// </summary>
+        private void SetHighlightMenuVisible(bool visiblility)
+        {
+            contextRenameMenuItem.Visible = visiblility;
+            // Hiding the menu also turns highlighting off, so the task is not left highlighted
+            // with no menu item to clear it.
+            if(visiblility==false)
+            {
+                taskTabs.ActiveTasklabel.HighlighNonCBSCommands=false;
+            }
+            ApplyHighlightSetting();
+        }
+        private void OnHighlightMenuItemClick(object sender, EventArgs e)
+        {
+            try
+            {
+                bool CBSCommands;
+                if (contextRenameMenuItem.CheckState == CheckState.Checked)
+                {
+                    CBSCommands=true;
+                }
+                else
+                {
+                    CBSCommands=false;
+                }
+                taskTabs.ActiveTasklabel.HighlighNonCBSCommands = CBSCommands;
+                GetTaskViewer().HighlightNonCBSCommand(CBSCommands);
+            }
+            catch { }
+        }
+        #endregion
+        private void OnStatusRefresh(object sender,EventArgs e)
+        {
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && components != null)
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+    }
+}
