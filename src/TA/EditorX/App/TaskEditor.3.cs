@@ -21,8 +21,6 @@ using Automation.Common.Player;
 using Automation.Common.Communication;
 using System.Security.Principal;
 using System.Diagnostics;
-using Automation.Common.Import.Excel;
-using Automation.Common.License;
 
 using Automation.Common;
 
@@ -32,8 +30,6 @@ using Automation.Common.Misc;
 using Automation.Common.Player.Shared;
 
 
-using TA.EditorX.Controller.SearchExtensions;
-using Automation.Core.Src;
 
 using Message = Automation.Common.Communication.Message;
 
