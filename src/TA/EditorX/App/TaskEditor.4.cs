@@ -71,6 +71,7 @@ namespace TA.EditorX.App
                     // Both fields are set before DebugPlay is called.
                     debugOnStartup = true;
                     currentCommandIndex = commandIndex;
+                    _isDebugPlay = true;
                     DebugPlay(true);
                 }
                 return true;
