@@ -1,0 +1,238 @@
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Automation.Common;
+using TA.CustomControls;
+using TA.EditorX.Controller;
+using Xunit;
+using static TaskEditor.Tests.EditorHost;
+
+namespace TaskEditor.Tests
+{
+    /// <summary>The editor's jobs, driven through TaskEditor as Main builds it.</summary>
+    public class EditorTests
+    {
+        private const string Delay = "Id='Delay' Action='Delay' Name='Delay' Group='System'";
+
+        [Fact]
+        public void StartFillsBrowserTaskListAndOpensAnEmptyTaskUnlicensed()
+        {
+            WriteTask("listed", "", Delay);
+            var logBefore = File.Exists(Log.FilePath) ? File.ReadAllText(Log.FilePath) : "";
+            var editor = Start();
+            try
+            {
+                var panels = Get<FlowLayoutPanel>(editor, "categoryPanel").Controls.OfType<CatagoryViewControl>().ToList();
+                Assert.Equal(new[] { "Control Flow", "Files", "Variables", "Windows", "Keyboard and Mouse" }, panels.Select(p => p.CategoryName));
+                Assert.Equal(5, Get<TreeView>(editor, "xmltreeview").Nodes.Count);
+                Assert.Contains("listed", Get<TreeView>(editor, "taskTree").Nodes.Cast<TreeNode>().Select(n => n.Text));
+                Assert.Equal(8, Get<TreeView>(editor, "mWindowTreeView").Nodes["NodeDebug"].Nodes.Count);
+                Assert.Equal("Task - 1", Tabs(editor).ActiveTasklabel.Text);
+                Assert.Empty(Viewer(editor).Task.Commands);
+                Assert.Equal("Task Editor - Task - 1 [ 1.0 ]", editor.Text);
+                Assert.False(Get<bool>(editor, "isLicensed"));
+                Assert.Equal(logBefore, File.Exists(Log.FilePath) ? File.ReadAllText(Log.FilePath) : "");
+            }
+            finally
+            {
+                Exit(editor);
+            }
+        }
+
+        [Fact]
+        public void NewTasksAreNumberedAfterTheHighest()
+        {
+            var editor = Start();
+            try
+            {
+                Tabs(editor).ActiveTasklabel.Text = "Task - 4*";
+                Call(editor, "OpenPrimaryPage", null, null);
+                Call(editor, "OpenSecondaryPage", null, null);
+                Assert.Equal(new[] { "Task - 4*", "Task - 5", "Task - 6" }, Tabs(editor).Controls.Cast<Control>().Select(c => c.Text));
+                Assert.Same(Tabs(editor).ActiveTasklabel.Task, Viewer(editor).Task);
+            }
+            finally
+            {
+                Exit(editor);
+            }
+        }
+
+        [Fact]
+        public void OpeningTasksAnswersEachKindOfFile()
+        {
+            var good = WriteTask("good", "", Delay, "Id='Message' Action='Message' Name='Message Box' Group='System' Disabled='true'");
+            var locked = WriteTask("locked", "Password='" + Automation.Core.TaskModel.Task.HashPassword("secret") + "'", Delay);
+            var wrong = Path.Combine(TasksFolder, "wrong.task");
+            File.WriteAllText(wrong, "<Other />");
+            var corrupt = Path.Combine(TasksFolder, "corrupt.task");
+            File.WriteAllText(corrupt, "plain text");
+            var editor = Start();
+            try
+            {
+                Assert.True((bool)Call(editor, "OpenTaskTab", "good", false, good));
+                Assert.Equal("good", Tabs(editor).ActiveTasklabel.Text);
+                Assert.True(Viewer(editor).Task.Commands[1].IsDisabled);
+                Assert.False(Tabs(editor).ActiveTasklabel.IsTaskUnSaved);
+                Assert.True((bool)Call(editor, "OpenTaskTab", "good", false, good));
+                Assert.Equal(2, Tabs(editor).Controls.Count);
+
+                using (var answer = Answer(DialogResult.OK))
+                {
+                    Assert.False((bool)Call(editor, "OpenTaskTab", "corrupt", false, corrupt));
+                    Assert.True((bool)Call(editor, "OpenTaskTab", "wrong", false, wrong));
+                    Assert.Equal(2, answer.Captions.Count);
+                }
+                Assert.Equal(3, Tabs(editor).Controls.Count);
+
+                using (var answer = Answer(DialogResult.OK))
+                {
+                    answer.Fill = form => { if (form.Controls.ContainsKey("password")) form.Controls["password"].Text = "wrong"; };
+                    Assert.False((bool)Call(editor, "OpenTaskTab", "locked", false, locked));
+                    answer.Fill = form => { if (form.Controls.ContainsKey("password")) form.Controls["password"].Text = "secret"; };
+                    Assert.True((bool)Call(editor, "OpenTaskTab", "locked", false, locked));
+                }
+                Assert.Equal("locked", Tabs(editor).ActiveTasklabel.Text);
+                Assert.False(Routines.IsValidAAPath(Path.Combine(Path.GetTempPath(), "outside.task")));
+            }
+            finally
+            {
+                Exit(editor);
+            }
+        }
+
+        [Fact]
+        public void SavingWritesTheTaskAndMarksTheTabSaved()
+        {
+            var path = WriteTask("saved", "", Delay);
+            var editor = Start();
+            try
+            {
+                Call(editor, "OpenTaskTab", "saved", false, path);
+                Viewer(editor).AddCommand("Variable", "Set", AppConstants.nettCmdID_Empty);
+                Assert.Equal("saved*", Tabs(editor).ActiveTasklabel.Text);
+                Tabs(editor).ActiveTasklabel.TabActivate();
+                Assert.EndsWith("saved*.task [ 1.0 ]", editor.Text);
+
+                Call(editor, "SaveCurrentTask", null, null);
+                Assert.Equal("saved", Tabs(editor).ActiveTasklabel.Text);
+                Assert.False(Tabs(editor).ActiveTasklabel.IsTaskUnSaved);
+                var reread = new Automation.Core.TaskModel.Task(path, Automation.Core.Shared.Enums.TaskOpenModes.Edit);
+                Assert.Equal(new[] { "Delay", "Variable" }, reread.Commands.Select(c => c.Id));
+                Assert.Equal("Set", reread.Commands[1].Action);
+
+                File.SetAttributes(path, FileAttributes.ReadOnly);
+                Viewer(editor).AddCommand("Delay", "Delay", AppConstants.nettCmdID_Empty);
+                using (var answer = Answer(DialogResult.OK))
+                {
+                    Call(editor, "SaveCurrentTask", null, null);
+                    Assert.Single(answer.Captions);
+                }
+                Assert.Equal(2, new Automation.Core.TaskModel.Task(path, Automation.Core.Shared.Enums.TaskOpenModes.Edit).Commands.Count);
+            }
+            finally
+            {
+                File.SetAttributes(path, FileAttributes.Normal);
+                Exit(editor);
+            }
+        }
+
+        [Fact]
+        public void ClosingAnUnsavedTabAsksAndClosingTheWindowHides()
+        {
+            var editor = Start();
+            try
+            {
+                Viewer(editor).AddCommand("Delay", "Delay", AppConstants.nettCmdID_Empty);
+                var tab = Tabs(editor).ActiveTasklabel;
+                using (Answer(DialogResult.Cancel))
+                    Assert.False(tab.RaiseClosing());
+                Assert.Contains(tab, Tabs(editor).Controls.Cast<TaskTab>());
+                Call(editor, "OpenPrimaryPage", null, null);
+                tab.TabActivate();
+                using (Answer(DialogResult.No))
+                    Assert.True(tab.RaiseClosing());
+                Assert.DoesNotContain(tab, Tabs(editor).Controls.Cast<TaskTab>());
+                Assert.Same(Tabs(editor).ActiveTasklabel.Task, Viewer(editor).Task);
+
+                editor.Close();
+                Assert.False(editor.Visible);
+                Assert.False(editor.IsDisposed);
+            }
+            finally
+            {
+                Exit(editor);
+            }
+        }
+
+        [Fact]
+        public void SwitchingTabsShowsEachTaskInItsViewMode()
+        {
+            var first = WriteTask("first", "", Delay);
+            var editor = Start();
+            try
+            {
+                Call(editor, "OpenTaskTab", "first", false, first);
+                var firstTab = Tabs(editor).ActiveTasklabel;
+                Viewer(editor).IsExpert = true;
+                var emptyTab = Tabs(editor).Controls.Cast<TaskTab>().First();
+                emptyTab.TabActivate();
+                Assert.False(Viewer(editor).IsExpert);
+                Assert.Same(emptyTab.Task, Viewer(editor).Task);
+
+                Call(editor, "OnTabMouseWheel", null, new MouseEventArgs(MouseButtons.None, 0, 0, 0, -120));
+                Assert.Same(firstTab, Tabs(editor).ActiveTasklabel);
+                Assert.True(Viewer(editor).IsExpert);
+                Assert.Same(firstTab.Task, Viewer(editor).Task);
+            }
+            finally
+            {
+                Exit(editor);
+            }
+        }
+
+        [Fact]
+        public void ViewModeBoxSwitchesBrowserAndResizeKeepsLayout()
+        {
+            var editor = Start();
+            try
+            {
+                var box = Get<ViewModeBox>(editor, "viewModeBox");
+                box.SelectedItem = box.TaskTreeTabSelector;
+                Assert.False(Get<FlowLayoutPanel>(editor, "categoryPanel").Visible);
+                Assert.True(Get<TreeView>(editor, "xmltreeview").Visible);
+
+                editor.Height += 100;
+                var viewer = Get<Panel>(editor, "viewerPanel");
+                Assert.Equal(viewer.Height - 2, Get<TreeView>(editor, "xmltreeview").Height);
+                Assert.Equal(Get<Panel>(editor, "toolbarPanel").Height - 5, Get<Panel>(editor, "radioPanel").Height);
+            }
+            finally
+            {
+                Exit(editor);
+            }
+        }
+
+        [Fact]
+        public void SecondStartHandsItsCommandLineToTheRunningEditor()
+        {
+            var path = WriteTask("passed", "", Delay);
+            var editor = Start();
+            try
+            {
+                SingleInstanceApplication.Start(new[] { "TaskEditor.exe" });
+                Assert.False(SingleInstanceApplication.Start(new[] { "TaskEditor.exe", path }));
+                Pump(() => Tabs(editor).ActiveTasklabel.Text == "passed");
+                Assert.False(SingleInstanceApplication.Start(new[] { "TaskEditor.exe" }));
+                editor.Hide();
+                Assert.False(SingleInstanceApplication.Start(new[] { "TaskEditor.exe", "-tray" }));
+                Pump(() => editor.Visible && Tabs(editor).Controls.Count == 3);
+                Assert.False(SingleInstanceApplication.Start(new[] { "TaskEditor.exe", "-exit" }));
+                Pump(() => editor.IsDisposed);
+            }
+            finally
+            {
+                if (!editor.IsDisposed) Exit(editor);
+            }
+        }
+    }
+}
