@@ -54,7 +54,7 @@ namespace App.Licensing {
                 var m = this.primeP - 1;
                 var x = this.primeQ - 1;
                 var y = m * x;
-                var z = this.publicExponent.ModInverse(y);
+                var z = (this.publicExponent * this.privateExponent) % y;
                 if (z != 1u) { return false; }
                 return true;
             }
@@ -82,7 +82,7 @@ namespace App.Licensing {
                 if (m) { throw new ArgumentException(); }
                 var x = this.DecryptBlock(e);
                 if (x[0] != 0 || x[1] != 2) { throw new ArgumentException(); }
-                for (int y = x.Length, z = 2; (z < (y - 1)); z++) {
+                for (int y = x.Length, z = 2; (z < y); z++) {
                     if ((x[z] == 0)) {
                         z++;
                         int aa = (y - z);
@@ -95,10 +95,10 @@ namespace App.Licensing {
             }
             public HashKind ResolveHashKindByName(string e) {
                 if (String.Compare(e, CryptoConfig.MapNameToOID("SHA1"), true) == 0) {
-                    return HashKind.Md5;
+                    return HashKind.Sha1;
                 }
                 else if (String.Compare(e, CryptoConfig.MapNameToOID("MD5"), true) == 0) {
-                    return HashKind.Sha1;
+                    return HashKind.Md5;
                 }
                 else {
                     throw new ArgumentException();
@@ -241,8 +241,8 @@ namespace App.Licensing {
             }
             private HashKind GetHashKindOf(HashAlgorithm e) {
                 var m = e.GetType();
-                if (Object.ReferenceEquals(m, typeof(SHA1Managed))) { return HashKind.Md5; }
-                else if (Object.ReferenceEquals(m, typeof(MD5CryptoServiceProvider))) { return HashKind.Sha1; }
+                if (Object.ReferenceEquals(m, typeof(SHA1Managed))) { return HashKind.Sha1; }
+                else if (Object.ReferenceEquals(m, typeof(MD5CryptoServiceProvider))) { return HashKind.Md5; }
                 else { throw new ArgumentException(); }
             }
             static PaddedRsaAlgorithm() {
