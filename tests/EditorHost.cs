@@ -77,7 +77,8 @@ namespace TaskEditor.Tests
 
         public static object Call(object target, string name, params object[] args)
         {
-            return target.GetType().GetMethod(name, Members).Invoke(target, args);
+            return target.GetType().GetMethods(Members)
+                .Single(m => m.Name == name && m.GetParameters().Length == args.Length).Invoke(target, args);
         }
 
         /// <summary>Writes a task file under the Tasks folder from (id, action, parameter=value...) rows.</summary>

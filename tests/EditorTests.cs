@@ -234,5 +234,40 @@ namespace TaskEditor.Tests
                 if (!editor.IsDisposed) Exit(editor);
             }
         }
+            [Fact]
+        public void DebugSessionStepsSkipsDisabledStopsAtBreakpointAndEndsOnEscape()
+        {
+            var path = WriteTask("debugged", "",
+                "Id='Variable' Action='Set' Name='Set Variable' Group='System'><Parameter Name='Name' Value='x' /><Parameter Name='Value' Value='1' /></Command><Command " + Delay,
+                Delay + " Disabled='true'",
+                "Id='Variable' Action='Set' Name='Set Variable' Group='System'><Parameter Name='Name' Value='x' /><Parameter Name='Value' Value='$x$2' /></Command><Command " + Delay,
+                Delay + " BreakPoint='true'");
+            File.WriteAllText(path, File.ReadAllText(path).Replace("<Variables />", "<Variables><item key='x' value='0' /></Variables>"));
+            var editor = Start();
+            try
+            {
+                Call(editor, "OpenTaskTab", "debugged", false, path);
+                Call(editor, "OnDebugRefresh", null, null);
+                var watch = Get<ListView>(Viewer(editor).NormalView.VariableManager, "list");
+                watch.Items[0].Checked = true;
+
+                Call(editor, "OnDebugPlayClick", null, null);
+                Pump(() => Get<bool>(editor, "isDebuggerReady") && Get<int>(editor, "currentCommandIndex") == 0);
+                Call(editor, "OnStepClick", null, null);
+                Pump(() => Get<int>(editor, "currentCommandIndex") == 1);
+                Pump(() => watch.Items[0].SubItems[2].Text == "1");
+
+                Call(editor, "OnContinueClick", null, null);
+                Pump(() => Get<int>(editor, "currentCommandIndex") == 5 && watch.Items[0].SubItems[2].Text == "12");
+                Assert.True(Get<bool>(editor, "isClientConnected"));
+
+                Call(editor, "OnKeyDown", null, new KeyEventArgs(Keys.Escape));
+                Pump(() => !Get<bool>(editor, "isClientConnected") && Get<object>(editor, "communicationServer") == null);
+            }
+            finally
+            {
+                Exit(editor);
+            }
+        }
     }
 }
