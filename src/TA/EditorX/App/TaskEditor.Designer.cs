@@ -123,7 +123,12 @@ namespace TA.EditorX.App
             xmltreeview = new TreeView { Location = new Point(0, 0), Width = 223, HideSelection = false };
             xmltreeview.ItemDrag += OnTreeItemDrag;
             xmltreeview.GiveFeedback += ShowDragLabel;
-            xmltreeview.NodeMouseClick += OnTreeNodeMouseClick;
+            // Mono raises NodeMouseClick before it selects the clicked node.
+            xmltreeview.NodeMouseClick += (sender, e) =>
+            {
+                xmltreeview.SelectedNode = e.Node;
+                OnTreeNodeMouseClick(sender, e);
+            };
             viewerPanel.Controls.Add(xmltreeview);
             debugPanel = new Panel { Visible = false };
             mWindowTreeView = new TreeView { Visible = false };

@@ -225,7 +225,13 @@ namespace TA.EditorX.Controller
         {
             var path = task.FilePath;
             var result = AppConstants.msg_TaskNotSaved;
-            if (string.IsNullOrEmpty(path))
+            if (IsExpert && !ExpertView.ValidSyntax)
+            {
+                // Invalid expert text is refused rather than saving the commands it stands for.
+                path = null;
+                result = ControllerConstants.SwitchingErrorMessage;
+            }
+            else if (string.IsNullOrEmpty(path))
             {
                 using (var dialog = new SaveFileDialog())
                 {
@@ -304,6 +310,7 @@ namespace TA.EditorX.Controller
                 var manager = new VariableManager { Dock = DockStyle.Fill, WatchEnabled = false, Variables = task.Variables };
                 manager.Changed += (s, e) => RaiseUpdate(TaskActions.CommandEdited);
                 form.Controls.Add(manager);
+                manager.BringToFront();
                 form.ShowDialog(this);
             }
             normalView.VariableManager.Variables = task.Variables;
@@ -321,6 +328,7 @@ namespace TA.EditorX.Controller
                     list.Items.Add((i + 1) + ". " + NormalViewControl.Title(command), TaskController.GetImageIndex(command));
                 }
                 form.Controls.Add(list);
+                list.BringToFront();
                 form.ShowDialog(this);
             }
         }
@@ -386,7 +394,11 @@ namespace TA.EditorX.Controller
 
         private Form NewDialog(string title)
         {
-            return new Form { Text = title, Size = new Size(480, 340), StartPosition = FormStartPosition.CenterParent, ShowInTaskbar = false };
+            var form = new Form { Text = title, Size = new Size(480, 340), StartPosition = FormStartPosition.CenterParent, ShowInTaskbar = false };
+            var close = new Button { Text = "Close", Dock = DockStyle.Bottom, DialogResult = DialogResult.Cancel };
+            form.Controls.Add(close);
+            form.CancelButton = close;
+            return form;
         }
 
         private ToolStripButton AddButton(string text, Action action)
