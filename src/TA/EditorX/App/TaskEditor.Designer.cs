@@ -99,12 +99,12 @@ namespace TA.EditorX.App
             taskViewer.OnVisualizeChanged += OnVisualizeChanged;
             taskViewer.OnCommandDropped += AddCommandFromNode;
             tabsPanel = new Panel { Dock = DockStyle.Top, Height = 26 };
-            taskTabs = new TaskTabPanel { Location = new Point(0, 2), Size = new Size(500, 24), Anchor = AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Top };
+            taskTabs = new TaskTabPanel { Dock = DockStyle.Fill };
             taskTabs.MouseWheel += OnTabMouseWheel;
             taskTabs.ControlAdded += Tasks_Add;
             taskTabs.ControlRemoved += Tasks_Add;
             taskTabs.ControlAdded += (sender, e) => ((TaskTab)e.Control).OnTaskActivate += tab => ApplyHighlightSetting();
-            menuButton = new AACommandButton { Size = new Size(24, 24), Location = new Point(485, 1) };
+            menuButton = new AACommandButton { Size = new Size(15, 24), Text = "\u00bb" };
             menuButton.Click += OnMenuButtonClick;
             tabsPanel.Controls.Add(menuButton);
             tabsPanel.Controls.Add(taskTabs);
