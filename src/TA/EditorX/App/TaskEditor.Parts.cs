@@ -189,7 +189,7 @@ namespace TA.EditorX.App
         private void OnStepClick(object sender, EventArgs e)
         {
             if (isClientConnected && isDebuggerReady)
-                ExecuteNextStep();
+                StartInBackground(() => ExecuteNextStep());
         }
 
         /// <summary>Plays the current command, then on to the next breakpoint or the end.</summary>
@@ -257,8 +257,8 @@ namespace TA.EditorX.App
         }
 
         /// <summary>
-        /// Steps several commands off the UI thread: the player's watch values reach the viewer through
-        /// Invoke, which waits for the UI thread between two steps.
+        /// Steps off the UI thread: the player's watch values reach the viewer through Invoke, which
+        /// waits for the UI thread while a step waits for the player.
         /// </summary>
         private static void StartInBackground(ThreadStart steps)
         {
