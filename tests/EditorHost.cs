@@ -81,6 +81,12 @@ namespace TaskEditor.Tests
                 .Single(m => m.Name == name && m.GetParameters().Length == args.Length).Invoke(target, args);
         }
 
+        /// <summary>The form's controls and all their children.</summary>
+        public static IEnumerable<Control> Controls(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Controls(c)));
+        }
+
         /// <summary>Writes a task file under the Tasks folder from (id, action, parameter=value...) rows.</summary>
         public static string WriteTask(string name, string attributes, params string[] commands)
         {

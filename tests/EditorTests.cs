@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -235,6 +236,68 @@ namespace TaskEditor.Tests
             }
         }
             [Fact]
+        public void CommandsComeFromPanelsAndTreeWithTheirIdsAndTheEditMenuCopiesAndUndoes()
+        {
+            var editor = Start();
+            try
+            {
+                var panels = Get<FlowLayoutPanel>(editor, "categoryPanel").Controls.OfType<CatagoryViewControl>();
+                var windows = panels.Single(p => p.CategoryName == "Windows").Controls.OfType<TreeView>().Single();
+                var tree = Get<TreeView>(editor, "xmltreeview");
+                var variables = tree.Nodes["cat_variables"].Nodes["cmd_Variable"];
+                Call(editor, "AddCommandFromNode", windows.Nodes[0]);
+                Call(editor, "AddCommandFromNode", tree.Nodes["cat_windows"].Nodes["cmd_Window"].Nodes["act_Close"]);
+                Call(editor, "AddCommandFromNode", variables.Nodes["act_Clear"]);
+                Call(editor, "AddCommandFromNode", tree.Nodes["cat_control_flow"].Nodes["cmd_Delay"]);
+                Assert.Equal(new[] { "Window.Open", "Window.Close", "Variable.Clear", "Delay.Delay" },
+                    Viewer(editor).Task.Commands.Select(c => c.Id + "." + c.Action));
+                Assert.Equal("Task - 1*", Tabs(editor).ActiveTasklabel.Text);
+
+                Get<ToolStripMenuItem>(editor, "copyMenuItem").PerformClick();
+                Get<ToolStripMenuItem>(editor, "pasteMenuItem").PerformClick();
+                Assert.Equal(5, Viewer(editor).Task.Commands.Count);
+                Get<ToolStripMenuItem>(editor, "undoMenuItem").PerformClick();
+                Assert.Equal(4, Viewer(editor).Task.Commands.Count);
+                Get<ToolStripMenuItem>(editor, "redoMenuItem").PerformClick();
+                Assert.Equal(5, Viewer(editor).Task.Commands.Count);
+            }
+            finally
+            {
+                Exit(editor);
+            }
+        }
+
+        [Fact]
+        public void ManagersShowTheTaskAndHelpOpensOrLogsItsPage()
+        {
+            var path = WriteTask("managed", "", Delay, Delay);
+            File.WriteAllText(path, File.ReadAllText(path).Replace("<Variables />", "<Variables><item key='x' value='0' /></Variables>"));
+            var editor = Start();
+            try
+            {
+                Call(editor, "OpenTaskTab", "managed", false, path);
+                var rows = new List<int>();
+                using (var answer = Answer(DialogResult.Cancel))
+                {
+                    answer.Fill = form => rows.Add(Controls(form).OfType<ListView>().Single().Items.Count);
+                    Call(editor, "OnVariableMenuClick", null, null);
+                    Call(editor, "OnAvatarMenuClick", null, null);
+                }
+                Assert.Equal(new[] { 1, 2 }, rows);
+
+                var logged = File.Exists(Log.FilePath) ? File.ReadAllText(Log.FilePath).Length : 0;
+                Call(editor, "OnHelpClick", null, null);
+                Assert.True(File.Exists(Path.Combine(Routines.GetApplicationPath(), "Help", "1017.html")));
+                var log = File.Exists(Log.FilePath) ? File.ReadAllText(Log.FilePath) : "";
+                Assert.True(log.Length == logged || log.Substring(logged).Contains("help topic 1017"));
+            }
+            finally
+            {
+                Exit(editor);
+            }
+        }
+
+        [Fact]
         public void DebugSessionStepsSkipsDisabledStopsAtBreakpointAndEndsOnEscape()
         {
             var path = WriteTask("debugged", "",
@@ -263,6 +326,25 @@ namespace TaskEditor.Tests
 
                 Call(editor, "OnKeyDown", null, new KeyEventArgs(Keys.Escape));
                 Pump(() => !Get<bool>(editor, "isClientConnected") && Get<object>(editor, "communicationServer") == null);
+            }
+            finally
+            {
+                Exit(editor);
+            }
+        }
+            [Fact]
+        public void RunFromAStepDebugsOnToTheNextBreakpoint()
+        {
+            var path = WriteTask("fromstep", "", Delay, Delay, Delay, Delay + " BreakPoint='true'", Delay);
+            var editor = Start();
+            try
+            {
+                Call(editor, "OpenTaskTab", "fromstep", false, path);
+                Viewer(editor).SetTaskviewer(new TaskViewerStatus { SelectedIndexCollection = new List<int> { 1 } });
+                Call(editor, "OnRunFromStepClick", null, null);
+                Pump(() => Get<bool>(editor, "isClientConnected") && Get<int>(editor, "currentCommandIndex") == 3);
+                Call(editor, "OnStopClick", null, null);
+                Pump(() => !Get<bool>(editor, "isClientConnected"));
             }
             finally
             {
