@@ -272,9 +272,7 @@ namespace TA.EditorX.App
             clearSnapButton.Enabled = false;
             taskTabs.IsDebugStarted = false;
             taskViewer.NormalView.IsDebugStarted = false;
-            if (GetTaskViewer() == null) return;
             taskViewer.EnableDisableNormalView(false);
-            taskViewer.RefreshDebugLine(-1);
         }
 
         /// <summary>Leaves the debug view DebugPlay switched on for the session and redraws the commands.</summary>
