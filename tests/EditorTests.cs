@@ -129,6 +129,23 @@ namespace TaskEditor.Tests
                     Assert.Single(answer.Captions);
                 }
                 Assert.Equal(2, new Automation.Core.TaskModel.Task(path, Automation.Core.Shared.Enums.TaskOpenModes.Edit).Commands.Count);
+
+                // Edited, not added to: still unsaved after a switch, and Save All writes both.
+                File.SetAttributes(path, FileAttributes.Normal);
+                var edited = new[] { WriteTask("edited1", "", Delay, Delay), WriteTask("edited2", "", Delay, Delay) };
+                foreach (var file in edited)
+                {
+                    Call(editor, "OpenTaskTab", Path.GetFileNameWithoutExtension(file), false, file);
+                    Viewer(editor).NormalView.SelectRows(new List<int> { 0 });
+                    Viewer(editor).Delete();
+                }
+                var last = Tabs(editor).ActiveTasklabel;
+                Tabs(editor).Controls.Cast<TaskTab>().First().TabActivate();
+                last.TabActivate();
+                Assert.True(Get<ToolStripMenuItem>(editor, "saveMenuItem").Enabled);
+                using (Answer(DialogResult.Cancel))
+                    Get<ToolStripMenuItem>(editor, "saveAllMenuItem").PerformClick();
+                Assert.All(edited, file => Assert.Single(new Automation.Core.TaskModel.Task(file, Automation.Core.Shared.Enums.TaskOpenModes.Edit).Commands));
             }
             finally
             {

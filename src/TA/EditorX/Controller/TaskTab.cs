@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
+using Automation.Common;
 using Automation.Core.TaskModel;
 
 namespace TA.EditorX.Controller
@@ -23,6 +24,7 @@ namespace TA.EditorX.Controller
         private string tabToolTip;
         private Task task;
         private bool named;
+        private bool isTaskUnSaved;
 
         /// <summary>
         /// Raised on the active tab before another tab takes its place; false keeps it active.
@@ -79,7 +81,14 @@ namespace TA.EditorX.Controller
             }
         }
 
-        public bool IsTaskUnSaved { get; set; }
+        /// <summary>
+        /// True once set for an added command, and while the text carries the unsaved mark (any other edit).
+        /// </summary>
+        public bool IsTaskUnSaved
+        {
+            get { return isTaskUnSaved || (Text != null && Text.EndsWith(AppConstants.Commons.UnSavedIndicator)); }
+            set { isTaskUnSaved = value; }
+        }
 
         public bool HighlighNonCBSCommands { get; set; }
 
