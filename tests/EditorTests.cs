@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -240,10 +241,22 @@ namespace TaskEditor.Tests
                 SingleInstanceApplication.Start(new[] { "TaskEditor.exe" });
                 Assert.False(SingleInstanceApplication.Start(new[] { "TaskEditor.exe", path }));
                 Pump(() => Tabs(editor).ActiveTasklabel.Text == "passed");
+                WriteTask("relative", "", Delay);
+                var folder = Environment.CurrentDirectory;
+                Environment.CurrentDirectory = TasksFolder;
+                try
+                {
+                    Assert.False(SingleInstanceApplication.Start(new[] { "TaskEditor.exe", "relative.task" }));
+                }
+                finally
+                {
+                    Environment.CurrentDirectory = folder;
+                }
+                Pump(() => Tabs(editor).ActiveTasklabel.Text == "relative");
                 Assert.False(SingleInstanceApplication.Start(new[] { "TaskEditor.exe" }));
                 editor.Hide();
                 Assert.False(SingleInstanceApplication.Start(new[] { "TaskEditor.exe", "-tray" }));
-                Pump(() => editor.Visible && Tabs(editor).Controls.Count == 3);
+                Pump(() => editor.Visible && Tabs(editor).Controls.Count == 4);
                 Assert.False(SingleInstanceApplication.Start(new[] { "TaskEditor.exe", "-exit" }));
                 Pump(() => editor.IsDisposed);
             }

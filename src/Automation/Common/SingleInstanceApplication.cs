@@ -12,7 +12,7 @@ namespace Automation.Common
 
     /// <summary>
     /// Keeps one editor running: the first start listens on the loopback port of the settings file, a later
-    /// start hands its command line (one argument a line) to it and ends.
+    /// start hands its command line (one argument a line, a file that exists here as its full path) to it and ends.
     /// </summary>
     public static class SingleInstanceApplication
     {
@@ -47,7 +47,7 @@ namespace Automation.Common
             {
                 using (var client = new TcpClient(host, port))
                 using (var writer = new StreamWriter(client.GetStream()))
-                    writer.Write(string.Join("\n", args));
+                    writer.Write(string.Join("\n", args.Select(arg => File.Exists(arg) ? Path.GetFullPath(arg) : arg)));
                 return false;
             }
             new Thread(Listen) { IsBackground = true }.Start();
