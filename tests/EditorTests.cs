@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -107,11 +108,17 @@ namespace TaskEditor.Tests
         {
             var path = WriteTask("saved", "", Delay);
             var editor = Start();
+            var debugMenu = Get<ToolStripMenuItem>(editor, "debugMenuItem");
+            var runTask = Get<ToolStripMenuItem>(editor, "commandsMenuItem2");
+            Func<bool> runTaskOffered = () => { debugMenu.ShowDropDown(); debugMenu.HideDropDown(); return runTask.Enabled; };
             try
             {
+                Viewer(editor).AddCommand("Delay", "Delay", AppConstants.nettCmdID_Empty);
+                Assert.False(runTaskOffered());
                 Call(editor, "OpenTaskTab", "saved", false, path);
                 Viewer(editor).AddCommand("Variable", "Set", AppConstants.nettCmdID_Empty);
                 Assert.Equal("saved*", Tabs(editor).ActiveTasklabel.Text);
+                Assert.False(runTaskOffered());
                 Tabs(editor).ActiveTasklabel.TabActivate();
                 Assert.EndsWith("saved*.task [ 1.0 ]", editor.Text);
 
@@ -121,6 +128,13 @@ namespace TaskEditor.Tests
                 var reread = new Automation.Core.TaskModel.Task(path, Automation.Core.Shared.Enums.TaskOpenModes.Edit);
                 Assert.Equal(new[] { "Delay", "Variable" }, reread.Commands.Select(c => c.Id));
                 Assert.Equal("Set", reread.Commands[1].Action);
+                Assert.True(runTaskOffered());
+                using (var answer = Answer(DialogResult.OK))
+                {
+                    runTask.PerformClick();
+                    Pump(() => Process.GetProcessesByName("ConsolePlayer").Length == 0);
+                    Assert.Empty(answer.Captions);
+                }
 
                 File.SetAttributes(path, FileAttributes.ReadOnly);
                 Viewer(editor).AddCommand("Delay", "Delay", AppConstants.nettCmdID_Empty);

@@ -68,7 +68,7 @@ namespace TA.EditorX.App
                         // exceptions return false.
                         return true;
                     }
-                    // Both fields are set before DebugPlay is called.
+                    // The three fields are set before DebugPlay is called.
                     debugOnStartup = true;
                     currentCommandIndex = commandIndex;
                     _isDebugPlay = true;
