@@ -86,7 +86,7 @@ namespace TA.EditorX.Controller
         /// </summary>
         public bool IsTaskUnSaved
         {
-            get { return isTaskUnSaved || (Text != null && Text.EndsWith(AppConstants.Commons.UnSavedIndicator)); }
+            get { return isTaskUnSaved || Text.EndsWith(AppConstants.Commons.UnSavedIndicator); }
             set { isTaskUnSaved = value; }
         }
 
