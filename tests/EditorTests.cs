@@ -376,6 +376,46 @@ namespace TaskEditor.Tests
                 Exit(editor);
             }
         }
+
+        [Fact]
+        public void SteppingEndsWhenThePlayerIsGoneOrPastTheTask()
+        {
+            // The player ends on the second command, a Variable command with no name.
+            var path = WriteTask("ending", "", Delay, "Id='Variable' Action='Set' Name='Set Variable' Group='System'", Delay);
+            var editor = Start();
+            try
+            {
+                Call(editor, "OpenTaskTab", "ending", false, path);
+                Call(editor, "OnDebugPlayClick", null, null);
+                Pump(() => Get<bool>(editor, "isDebuggerReady") && Get<int>(editor, "currentCommandIndex") == 0);
+                Call(editor, "OnStepClick", null, null);
+                Pump(() => Get<int>(editor, "currentCommandIndex") == 1);
+                StepInBackground(editor, "ExecuteNextStep");
+                Call(editor, "OnStepClick", null, null);
+                Pump(() => !Get<bool>(editor, "isClientConnected") && Get<object>(editor, "communicationServer") == null);
+
+                // The file on disk has two more commands than the task the editor shows.
+                File.WriteAllText(path, File.ReadAllText(path).Replace("<Commands>", "<Commands><Command " + Delay + " /><Command " + Delay + " />"));
+                Call(editor, "OnDebugPlayClick", null, null);
+                Pump(() => Get<bool>(editor, "isDebuggerReady") && Get<int>(editor, "currentCommandIndex") == 0);
+                StepInBackground(editor, "StepUntilBreak");
+                Assert.Equal(3, Get<int>(editor, "currentCommandIndex"));
+                Call(editor, "OnStopClick", null, null);
+                Pump(() => !Get<bool>(editor, "isClientConnected"));
+            }
+            finally
+            {
+                Exit(editor);
+            }
+        }
+
+        /// <summary>Runs the steps off the UI thread, as the Step and Continue clicks do, until they end.</summary>
+        private static void StepInBackground(TA.EditorX.App.TaskEditor editor, string steps)
+        {
+            var thread = new System.Threading.Thread(() => Call(editor, steps)) { IsBackground = true };
+            thread.Start();
+            Pump(() => !thread.IsAlive);
+        }
             [Fact]
         public void RunFromAStepDebugsOnToTheNextBreakpoint()
         {

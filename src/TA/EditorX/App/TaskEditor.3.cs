@@ -524,14 +524,15 @@ namespace TA.EditorX.App
         #endregion
 
 		/// <summary>
-		/// Steps until a breakpoint, the end of the task, or until the player is no longer ready or
-		/// connected.
+		/// Steps until a breakpoint, the end of the task, a step that cannot be sent, or until the
+		/// player is no longer ready or connected.
 		/// </summary>
 		private void StepUntilBreak()
 		{
 			while (CanContinueRun() && isDebuggerReady && isClientConnected)
 			{
-				ExecuteNextStep();
+				if (ExecuteNextStep())
+					break;
 			}
 
 			debugOnStartup = false;
@@ -654,13 +655,17 @@ namespace TA.EditorX.App
 				{
 					// Waits until the player answers with KILL, which HandleDebugMessage turns
 					// into isAcknowledged, resending Continue every 2 seconds while no answer
-					// arrives.
-					while (!isAcknowledged)
+					// arrives, or until the player's connection closes. On the UI thread the
+					// queued messages run meanwhile, so an Invoke of the comm thread can finish.
+					Server server = communicationServer;
+					while (!isAcknowledged && server.IsConnected)
 					{
 						Thread.Sleep(100);
+						if (!InvokeRequired)
+							Application.DoEvents();
 						if ((DateTime.Now - start).TotalSeconds > 2)
 						{
-							communicationServer.SendMessage(message);
+							server.SendMessage(message);
 							Thread.Sleep(100);
 							start = DateTime.Now;
 						}
