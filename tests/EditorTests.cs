@@ -216,6 +216,11 @@ namespace TaskEditor.Tests
                 Assert.Same(firstTab, Tabs(editor).ActiveTasklabel);
                 Assert.True(Viewer(editor).IsExpert);
                 Assert.Same(firstTab.Task, Viewer(editor).Task);
+
+                emptyTab.TaskViewerStatus = null;
+                emptyTab.TabActivate();
+                Assert.False(Viewer(editor).IsExpert);
+                Assert.Same(emptyTab.Task, Viewer(editor).Task);
             }
             finally
             {

@@ -609,6 +609,7 @@ namespace TA.EditorX.App
 
                 if (taskTab.TaskViewerStatus == null)
                 {
+                    taskTab.TaskViewerStatus = new TaskViewerStatus();
                     this.taskViewer.IsExpert = false;
                     this.taskViewer.IsVisualize = false;
                 }
