@@ -369,8 +369,9 @@ namespace TA.EditorX.App
 		}
 
 		/// <summary>
-		/// Refreshes the actions tree, the variable manager and the form every 750 ms; the loop
-		/// only ends when the thread is aborted, and the empty catch absorbs that abort.
+		/// Refreshes the actions tree, the variable manager and the form on the UI thread every
+		/// 750 ms; the loop ends when the thread is aborted or the form is gone, and the empty
+		/// catch absorbs that.
 		/// </summary>
 		private void KeepUiRefreshing()
 		{
@@ -378,12 +379,15 @@ namespace TA.EditorX.App
 			{
 				while (true)
 				{
-					tvOtherActions.Update();
-					Application.DoEvents();
-					taskViewer.NormalView.VariableManager.Update();
-					Application.DoEvents();
-					this.Update();
-					Application.DoEvents();
+					this.Invoke(new MethodInvoker(delegate
+					{
+						tvOtherActions.Update();
+						Application.DoEvents();
+						taskViewer.NormalView.VariableManager.Update();
+						Application.DoEvents();
+						this.Update();
+						Application.DoEvents();
+					}));
 					Thread.Sleep(750);
 				}
 			}
@@ -460,6 +464,9 @@ namespace TA.EditorX.App
                     {
                         #region  create debug comm
 
+                        // A server left by an earlier start that did not connect is stopped first.
+                        if (communicationServer != null)
+                            communicationServer.Stop();
                         communicationServer = new Server();
                         communicationServer.OnClientConnected += new Automation.Common.Communication.Server.OnClientConnectedHandler(HandleClientConnected);
                         communicationServer.OnMessageReceived += new Automation.Common.Communication.Server.OnMessageReceivedHandler(HandleDebugMessage);
