@@ -317,6 +317,7 @@ namespace TA.EditorX.App
         private int GetNextTabIndex()
         {
             int res;
+            int number;
             string strres;
             try
             {
@@ -336,10 +337,11 @@ namespace TA.EditorX.App
                         }
                         // The number is read from character 7 onward after any "*" is removed. For
                         // example, a tail of "3" gives 4. The result is one more than the largest
-                        // number found, or 1 when no label starts with "task" (case-insensitive).
-                        if (res < Convert.ToInt32(strres.Substring(7)) + 1)
+                        // number found, or 1 when no label starts with "task" (case-insensitive);
+                        // a label with no number there is skipped.
+                        if (strres.Length > 7 && int.TryParse(strres.Substring(7), out number) && res < number + 1)
                         {
-                            res = Convert.ToInt32(strres.Substring(7)) + 1;
+                            res = number + 1;
                         }
                     }
                 }
@@ -347,8 +349,7 @@ namespace TA.EditorX.App
             }
             catch (Exception)
             {
-                // A matching label shorter than 7 characters, or with a tail that is not a number,
-                // throws, and 1 is returned for the whole scan.
+                // An error in the scan returns 1.
                 return 1;
             }
         }
