@@ -66,7 +66,7 @@ namespace TA.EditorX.App
                             // Marks unsaved changes by putting the asterisk before the extension,
                             // e.g. "C:\App\Tasks\a.txt" with application path "C:\App" shows as
                             // "Tasks\a*.txt".
-                            aniWindowTextPrefix=(AppConstants.ElveRoTitle + " -" + taskTabs.ActiveTasklabel.Task.FilePath.Replace(Path.GetExtension(taskTabs.ActiveTasklabel.Task.FilePath), ("*" + Path.GetExtension(taskTabs.ActiveTasklabel.Task.FilePath))) + " [ " + AppConstants.ApplicationVersion + " ]").Replace(Routines.GetApplicationPath() + "\\", "");
+                            aniWindowTextPrefix=(AppConstants.ElveRoTitle + " -" + taskTabs.ActiveTasklabel.Task.FilePath.Insert(taskTabs.ActiveTasklabel.Task.FilePath.Length - Path.GetExtension(taskTabs.ActiveTasklabel.Task.FilePath).Length, "*") + " [ " + AppConstants.ApplicationVersion + " ]").Replace(Routines.GetApplicationPath() + "\\", "");
                         }
                         else
                         {
