@@ -187,6 +187,7 @@ namespace TA.EditorX.App
 				loadingForm.Hide();
 				Log.Write(Log.Modules.Editor, Log.LogTypes.Error, AppConstants.exception_CreatingNewTaskTabHeader, "", ex);
 				MessageBox.Show(ex.Message, ex.Source, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+				return false;
 			}
 
 			return true;
@@ -369,8 +370,9 @@ namespace TA.EditorX.App
 			{
 				ToggleDebugMode();
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				Log.Write(Log.Modules.Editor, Log.LogTypes.Error, AppConstants.exception_ActiveTabIndexChangedHeader, string.Empty, ex);
 			}
 		}
 
