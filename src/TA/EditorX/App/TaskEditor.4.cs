@@ -272,9 +272,10 @@ namespace TA.EditorX.App
             TaskViewer oTaskViewer = GetTaskViewer();
             if (oTaskViewer != null)
             {
-                // Commands are offered only when the task has at least one command.
+                // Commands are offered only when the task has at least one command, and Run Task
+                // follows the Run button: usable only on a saved, unchanged task.
                 if (oTaskViewer.Task.Commands.Count > 0)
-                    this.commandsMenuItem2.Enabled = true;
+                    this.commandsMenuItem2.Enabled = TaskTabStrip.Enabled && TaskTabStrip.ButtonEnabled;
                 else
                     this.commandsMenuItem2.Enabled = false;
             }

@@ -210,8 +210,6 @@ namespace TA.EditorX.App
             optionsMenuItem.DropDownItems.AddRange(new ToolStripItem[] { logMenuItem, avatarMenuItem });
             debugMenuItem = new ToolStripMenuItem("&Debug");
             debugMenuItem.DropDownOpening += UpdateCommandsMenu;
-            // Run Task then follows the Run button: usable only on a saved, unchanged task.
-            debugMenuItem.DropDownOpening += (sender, e) => commandsMenuItem2.Enabled &= TaskTabStrip.Enabled && TaskTabStrip.ButtonEnabled;
             commandsMenuItem2 = MenuItem("&Run Task", OnRunClick);
             stepMenuItem = MenuItem("Start &Debugging", OnDebugPlayClick);
             pauseMenuItem = MenuItem("&Continue", OnContinueClick);
