@@ -27,7 +27,7 @@ namespace TaskEditor.Tests
             {
                 var panels = Get<FlowLayoutPanel>(editor, "categoryPanel").Controls.OfType<CatagoryViewControl>().ToList();
                 Assert.Equal(new[] { "Control Flow", "Files", "Variables", "Windows", "Keyboard and Mouse" }, panels.Select(p => p.CategoryName));
-                Assert.Equal(5, Get<TreeView>(editor, "xmltreeview").Nodes.Count);
+                Assert.Equal(5, Get<TreeView>(editor, "commandTree").Nodes.Count);
                 Assert.Contains("listed", Get<TreeView>(editor, "taskTree").Nodes.Cast<TreeNode>().Select(n => n.Text));
                 Assert.Equal(8, Get<TreeView>(editor, "mWindowTreeView").Nodes["NodeDebug"].Nodes.Count);
                 Assert.Equal("Task - 1", Tabs(editor).ActiveTasklabel.Text);
@@ -237,11 +237,11 @@ namespace TaskEditor.Tests
                 var box = Get<ViewModeBox>(editor, "viewModeBox");
                 box.SelectedItem = box.TaskTreeTabSelector;
                 Assert.False(Get<FlowLayoutPanel>(editor, "categoryPanel").Visible);
-                Assert.True(Get<TreeView>(editor, "xmltreeview").Visible);
+                Assert.True(Get<TreeView>(editor, "commandTree").Visible);
 
                 editor.Height += 100;
                 var viewer = Get<Panel>(editor, "viewerPanel");
-                Assert.Equal(viewer.Height - 2, Get<TreeView>(editor, "xmltreeview").Height);
+                Assert.Equal(viewer.Height - 2, Get<TreeView>(editor, "commandTree").Height);
                 Assert.Equal(Get<Panel>(editor, "toolbarPanel").Height - 5, Get<Panel>(editor, "radioPanel").Height);
             }
             finally
@@ -292,7 +292,7 @@ namespace TaskEditor.Tests
             {
                 var panels = Get<FlowLayoutPanel>(editor, "categoryPanel").Controls.OfType<CatagoryViewControl>();
                 var windows = panels.Single(p => p.CategoryName == "Windows").Controls.OfType<TreeView>().Single();
-                var tree = Get<TreeView>(editor, "xmltreeview");
+                var tree = Get<TreeView>(editor, "commandTree");
                 var variables = tree.Nodes["cat_variables"].Nodes["cmd_Variable"];
                 Call(editor, "AddCommandFromNode", windows.Nodes[0]);
                 Call(editor, "AddCommandFromNode", tree.Nodes["cat_windows"].Nodes["cmd_Window"].Nodes["act_Close"]);

@@ -15,8 +15,8 @@ using TA.EditorX.Controller;
 namespace TA.EditorX.App
 {
     /// <summary>
-    /// The members the other parts of TaskEditor call: its construction, loading, state fields, the
-    /// run and debug entry points and the handlers the player's messages lead to.
+    /// The editor's construction, loading and state fields, the run and debug entry points and the
+    /// handlers the player's messages lead to.
     /// </summary>
     public partial class TaskEditor
     {
@@ -74,18 +74,6 @@ namespace TA.EditorX.App
             }
         }
 
-        /// <summary>"The debug view is on", under the name the closing, Escape and activation code reads.</summary>
-        private bool eAiAioOTUC
-        {
-            get { return _showingDebugView; }
-        }
-
-        /// <summary>The command tree, under the name the drag feedback reads.</summary>
-        private TreeView tvOtherActions
-        {
-            get { return xmltreeview; }
-        }
-
         /// <summary>The viewer while it shows a task, else null.</summary>
         private TaskViewer GetTaskViewer()
         {
@@ -105,8 +93,8 @@ namespace TA.EditorX.App
                     ProductConfiguration.GetValue(ProductComponents.Configurator, "Preferences", "Certificate Type", "LocalBot"));
                 isLicensed = LicenseManager.IsValid(typeof(TaskEditor));
                 LoadCategories();
-                taskController.LoadCatagoryView(xmltreeview);
-                SortTreeNodes(xmltreeview);
+                taskController.LoadCatagoryView(commandTree);
+                SortTreeNodes(commandTree);
                 ResetNavigationTree();
                 ApplyCertificateState();
                 SetDebugMenuEnabled(IsFeatureEnabled());
@@ -151,12 +139,6 @@ namespace TA.EditorX.App
         private void SaveConfigFilePath()
         {
             ProductConfiguration.SetValue(ProductComponents.Editor, "Recent", "Folder", configFilePath);
-        }
-
-        /// <summary>Saves the active tab's task (ReviewUnsavedTabs activates each unsaved tab first).</summary>
-        private void BeginSaveNowProcess(object sender, EventArgs e)
-        {
-            SaveCurrentTask(sender, e);
         }
 
         /// <summary>Snap images on marks the selected commands as snap points; off clears them all.</summary>

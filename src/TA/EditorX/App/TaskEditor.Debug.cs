@@ -154,13 +154,13 @@ namespace TA.EditorX.App
 					return;
 				}
 
-				if (tvOtherActions.SelectedNode == null)
+				if (commandTree.SelectedNode == null)
 				{
 					return;
 				}
 
 
-				NormalViewControl.frmitemDrag.LabelText = tvOtherActions.SelectedNode.Text;
+				NormalViewControl.frmitemDrag.LabelText = commandTree.SelectedNode.Text;
 				dragLocation = System.Windows.Forms.Cursor.Position;
 				// Offsets the label 10 pixels right of the cursor so it sits beside the pointer.
 				dragLocation.X = dragLocation.X + 10;
@@ -381,7 +381,7 @@ namespace TA.EditorX.App
 				{
 					this.Invoke(new MethodInvoker(delegate
 					{
-						tvOtherActions.Update();
+						commandTree.Update();
 						Application.DoEvents();
 						taskViewer.NormalView.VariableManager.Update();
 						Application.DoEvents();

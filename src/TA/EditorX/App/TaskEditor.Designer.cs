@@ -59,7 +59,7 @@ namespace TA.EditorX.App
         private Panel navigationPanel;
         private ViewModeBox viewModeBox;
         private Panel viewerPanel;
-        private TreeView xmltreeview;
+        private TreeView commandTree;
         private Panel debugPanel;
         private TreeView taskTree;
         private Panel tabsPanel;
@@ -120,16 +120,16 @@ namespace TA.EditorX.App
             navigationPanel.Controls.Add(viewModeBox);
             categoryPanel = new FlowLayoutPanel { Location = new Point(0, 30), Width = 225, FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoScroll = true };
             viewerPanel = new Panel { Location = new Point(0, 30), Width = 225 };
-            xmltreeview = new TreeView { Location = new Point(0, 0), Width = 223, HideSelection = false };
-            xmltreeview.ItemDrag += OnTreeItemDrag;
-            xmltreeview.GiveFeedback += ShowDragLabel;
+            commandTree = new TreeView { Location = new Point(0, 0), Width = 223, HideSelection = false };
+            commandTree.ItemDrag += OnTreeItemDrag;
+            commandTree.GiveFeedback += ShowDragLabel;
             // Mono raises NodeMouseClick before it selects the clicked node.
-            xmltreeview.NodeMouseClick += (sender, e) =>
+            commandTree.NodeMouseClick += (sender, e) =>
             {
-                xmltreeview.SelectedNode = e.Node;
+                commandTree.SelectedNode = e.Node;
                 OnTreeNodeMouseClick(sender, e);
             };
-            viewerPanel.Controls.Add(xmltreeview);
+            viewerPanel.Controls.Add(commandTree);
             debugPanel = new Panel { Visible = false };
             mWindowTreeView = new TreeView { Visible = false };
             foreach (var name in new[] { "NodeOptions", "NodeScripting", "NodeDebug", "NodeTools", "NodeView" })

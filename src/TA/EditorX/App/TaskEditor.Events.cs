@@ -133,7 +133,7 @@ namespace TA.EditorX.App
                 {
                     // While both flags are set, closing is refused. Any exception from this check
                     // is ignored, and closing goes on to the tab check.
-                    if (eAiAioOTUC && isClientConnected)
+                    if (_showingDebugView && isClientConnected)
                     {
                         MessageBox.Show(ControllerConstants.DontAllowedWhileInBotAgent, AppConstants.ElveRoTitle, MessageBoxButtons.OK, MessageBoxIcon.Information);
                         
@@ -228,7 +228,7 @@ namespace TA.EditorX.App
         private void HandleEscapeKey(KeyEventArgs e)
         {
             // Escape is acted on only while both flags are set.
-            if (eAiAioOTUC && isClientConnected)
+            if (_showingDebugView && isClientConnected)
             {
                 switch (e.KeyCode)
                 {
@@ -371,9 +371,9 @@ namespace TA.EditorX.App
             runButton.ButtonDisableImage = Global.GetImage("saveD.png");
             runButton.ButtonBackGroundImage = Global.GetImage("savetask.png");
 
-            // The watch menu item exists only when eAiAioOTUC is set. Its text follows the current
-            // altLabelActive value.
-            if (eAiAioOTUC)
+            // The watch menu item exists only while the debug view is on. Its text follows the
+            // current altLabelActive value.
+            if (_showingDebugView)
             {
                 breakpointsMenuItem.Visible = true;
 
@@ -600,8 +600,8 @@ namespace TA.EditorX.App
         {
             try
             {
-                // Snap points are cleared on every activation unless eAiAioOTUC is set.
-                if (!eAiAioOTUC)
+                // Snap points are cleared on every activation unless the debug view is on.
+                if (!_showingDebugView)
                 {
                     ClearSnapPoints(taskTab.Task);
                 }

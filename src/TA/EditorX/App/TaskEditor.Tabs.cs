@@ -477,7 +477,7 @@ namespace TA.EditorX.App
 				categoryPanel.Top = navigationPanel.Top + navigationPanel.Height;
 				viewerPanel.Height = radioPanel.Height - navigationPanel.Top - navigationPanel.Height - 8;
 				categoryPanel.Height = radioPanel.Height - navigationPanel.Top - navigationPanel.Height - 5;
-				xmltreeview.Height = viewerPanel.Height - 2;
+				commandTree.Height = viewerPanel.Height - 2;
 				// The debug panel exactly overlays the viewer panel.
 				debugPanel.Size = viewerPanel.Size;
 				debugPanel.Location = viewerPanel.Location;
@@ -500,13 +500,13 @@ namespace TA.EditorX.App
 				if (viewModeBox.SelectedValue == viewModeBox.TaskTreeTabSelector)
 				{
 					categoryPanel.Visible = false;
-					xmltreeview.Visible = true;
+					commandTree.Visible = true;
 					viewerPanel.Visible = true;
 				}
 				else
 				{
 					categoryPanel.Visible = true;
-					xmltreeview.Visible = false;
+					commandTree.Visible = false;
 					viewerPanel.Visible = false;
 				}
 			}
@@ -574,13 +574,13 @@ namespace TA.EditorX.App
 					if (viewModeBox.SelectedValue == viewModeBox.TaskTreeTabSelector)
 					{
 						categoryPanel.Visible = false;
-						xmltreeview.Visible = true;
+						commandTree.Visible = true;
 						viewerPanel.Visible = true;
 					}
 					else
 					{
 						categoryPanel.Visible = true;
-						xmltreeview.Visible = false;
+						commandTree.Visible = false;
 						viewerPanel.Visible = false;
 					}
 					debugPanel.Visible = false;
@@ -692,7 +692,7 @@ namespace TA.EditorX.App
 						{
 							taskTab2.TabActivate();
 							taskTabs.EnsureVisible(taskTab2);
-							BeginSaveNowProcess(null, null);
+							SaveCurrentTask(null, null);
 							System.Windows.Forms.Application.DoEvents();
 						}
 					}
@@ -750,7 +750,7 @@ namespace TA.EditorX.App
 
 		private void BeginNodeDrag(TreeNode node, DragDropEffects dragDropType)
 		{
-			xmltreeview.DoDragDrop(node, dragDropType);
+			commandTree.DoDragDrop(node, dragDropType);
 		}
 
 		private void OnTreeItemDrag(object sender, ItemDragEventArgs e)
@@ -761,11 +761,11 @@ namespace TA.EditorX.App
 				{
 					// The dragged node is selected first, so the drag carries it rather than the
 					// previous selection.
-					if (!e.Item.Equals(xmltreeview.SelectedNode))
+					if (!e.Item.Equals(commandTree.SelectedNode))
 					{
-						xmltreeview.SelectedNode = (TreeNode)e.Item;
+						commandTree.SelectedNode = (TreeNode)e.Item;
 					}
-					this.Invoke(new TaskEditor.DragItemHandler(BeginNodeDrag), xmltreeview.SelectedNode, DragDropEffects.Move);
+					this.Invoke(new TaskEditor.DragItemHandler(BeginNodeDrag), commandTree.SelectedNode, DragDropEffects.Move);
 					if (NormalViewControl.frmitemDrag != null)
 					{
 						NormalViewControl.frmitemDrag.Visible = false;
@@ -782,21 +782,21 @@ namespace TA.EditorX.App
 		{
 			try
 			{
-				if (xmltreeview.SelectedNode != null)
+				if (commandTree.SelectedNode != null)
 				{
 					// Only leaf nodes add a command, and only when the click falls inside the
 					// node's bounds (edges included). Clicks beside the label do nothing.
-					if (xmltreeview.SelectedNode.FirstNode == null)
+					if (commandTree.SelectedNode.FirstNode == null)
 					{
-						if (e.X >= xmltreeview.SelectedNode.Bounds.X)
+						if (e.X >= commandTree.SelectedNode.Bounds.X)
 						{
-							if (e.Y >= xmltreeview.SelectedNode.Bounds.Y)
+							if (e.Y >= commandTree.SelectedNode.Bounds.Y)
 							{
-								if (e.X <= xmltreeview.SelectedNode.Bounds.X + xmltreeview.SelectedNode.Bounds.Width)
+								if (e.X <= commandTree.SelectedNode.Bounds.X + commandTree.SelectedNode.Bounds.Width)
 								{
-									if (e.Y <= xmltreeview.SelectedNode.Bounds.Y + xmltreeview.SelectedNode.Bounds.Height)
+									if (e.Y <= commandTree.SelectedNode.Bounds.Y + commandTree.SelectedNode.Bounds.Height)
 									{
-										AddCommandFromNode(xmltreeview.SelectedNode);
+										AddCommandFromNode(commandTree.SelectedNode);
 									}
 								}
 							}
