@@ -29,7 +29,7 @@ namespace TaskEditor.Tests
                 Assert.Equal(new[] { "Control Flow", "Files", "Variables", "Windows", "Keyboard and Mouse" }, panels.Select(p => p.CategoryName));
                 Assert.Equal(5, Get<TreeView>(editor, "commandTree").Nodes.Count);
                 Assert.Contains("listed", Get<TreeView>(editor, "taskTree").Nodes.Cast<TreeNode>().Select(n => n.Text));
-                Assert.Equal(8, Get<TreeView>(editor, "mWindowTreeView").Nodes["NodeDebug"].Nodes.Count);
+                Assert.Equal(8, Get<TreeView>(editor, "navigationTree").Nodes["NodeDebug"].Nodes.Count);
                 Assert.Equal("Task - 1", Tabs(editor).ActiveTasklabel.Text);
                 Assert.Empty(Viewer(editor).Task.Commands);
                 Assert.Equal("Task Editor - Task - 1 [ 1.0 ]", editor.Text);
@@ -108,8 +108,8 @@ namespace TaskEditor.Tests
         {
             var path = WriteTask("saved", "", Delay);
             var editor = Start();
-            var debugMenu = Get<ToolStripMenuItem>(editor, "debugMenuItem");
-            var runTask = Get<ToolStripMenuItem>(editor, "commandsMenuItem2");
+            var debugMenu = Get<ToolStripMenuItem>(editor, "debugMenu");
+            var runTask = Get<ToolStripMenuItem>(editor, "runTaskMenuItem");
             Func<bool> runTaskOffered = () => { debugMenu.ShowDropDown(); debugMenu.HideDropDown(); return runTask.Enabled; };
             try
             {

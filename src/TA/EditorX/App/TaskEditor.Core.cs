@@ -62,10 +62,10 @@ namespace TA.EditorX.App
         {
             taskController = new TaskController();
             InitializeComponent();
-            foreach (Control control in new Control[] { breakpointLink, breakpointButton2, debugLink, clearSnapButton,
-                spy_LLABEL, breakpointButton, breakpointsLink, stepOutButton, debugHintLabel })
+            foreach (Control control in new Control[] { debugLink, debugButton, stepLink, stepButton,
+                continueLink, continueButton, stopLink, stopButton, debugHintLabel })
                 control.Visible = false;
-            foreach (var item in new[] { pauseMenuItem, stepOverMenuItem, stepIntoMenuItem, runToCursorMenuItem, stopDebugMenuItem })
+            foreach (var item in new[] { continueMenuItem, stepMenuItem, stepIntoMenuItem, runFromStepMenuItem, stopDebugMenuItem })
                 item.Enabled = false;
             if (Shared.Routines.StartUpMode == Routines.StartUpModes.Tray)
             {
@@ -113,7 +113,7 @@ namespace TA.EditorX.App
         /// <summary>Save controls: usable while the active task has unsaved changes.</summary>
         private void SetRunControlsEnabled(bool enabled)
         {
-            runButton.Enabled = runButton.ButtonEnabled = enabled;
+            saveButton.Enabled = saveButton.ButtonEnabled = enabled;
             newTaskButton.Enabled = newTaskButton.ButtonEnabled = enabled;
             saveMenuItem.Enabled = enabled;
         }
@@ -121,11 +121,11 @@ namespace TA.EditorX.App
         /// <summary>Run and debug controls: usable once the active task is saved.</summary>
         private void SetStepControlsEnabled(bool enabled)
         {
-            TaskTabStrip.Enabled = TaskTabStrip.ButtonEnabled = enabled;
-            breakpointButton2.Enabled = breakpointButton2.ButtonEnabled = enabled;
-            breakpointLink.Enabled = enabled;
-            stepMenuItem.Enabled = enabled;
-            commandsMenuItem2.Enabled = enabled;
+            runButton.Enabled = runButton.ButtonEnabled = enabled;
+            debugButton.Enabled = debugButton.ButtonEnabled = enabled;
+            debugLink.Enabled = enabled;
+            startDebuggingMenuItem.Enabled = enabled;
+            runTaskMenuItem.Enabled = enabled;
         }
 
         private void AddToRecentFiles(string fileName)
@@ -208,8 +208,8 @@ namespace TA.EditorX.App
         /// <summary>The player has connected: stepping is possible and the task is read-only.</summary>
         private void ContinuePlay()
         {
-            debugLink.Enabled = true;
-            clearSnapButton.Enabled = true;
+            stepLink.Enabled = true;
+            stepButton.Enabled = true;
             taskTabs.IsDebugStarted = true;
             taskViewer.NormalView.IsDebugStarted = true;
             taskViewer.EnableDisableNormalView(true);
@@ -250,8 +250,8 @@ namespace TA.EditorX.App
         /// <summary>The session has ended: the debug line goes and the task can be edited again.</summary>
         private void RefreshDebugState()
         {
-            debugLink.Enabled = false;
-            clearSnapButton.Enabled = false;
+            stepLink.Enabled = false;
+            stepButton.Enabled = false;
             taskTabs.IsDebugStarted = false;
             taskViewer.NormalView.IsDebugStarted = false;
             taskViewer.EnableDisableNormalView(false);

@@ -304,9 +304,9 @@ namespace TA.EditorX.App
 		}
 		private void SetEditMenusEnabled(bool isTrue)
 		{
-			menuItemHome.Enabled = isTrue;
+			editMenu.Enabled = isTrue;
 			redoMenuItem.Enabled = isTrue;
-			optionsMenuItem.Enabled = isTrue;
+			toolsMenu.Enabled = isTrue;
 		}
 
 		private void mnuEdit_Undo_Click(object sender, System.EventArgs e)
@@ -336,7 +336,7 @@ namespace TA.EditorX.App
 		private void SetDebugMenuEnabled(bool isEnable)
 		{
 
-			debugMenuItem.Enabled = isEnable;
+			debugMenu.Enabled = isEnable;
 		}
 		private void  SetStepMenuEnabled(bool isEnable)
 		{
@@ -433,8 +433,8 @@ namespace TA.EditorX.App
                 isDebugSessionActive = true;
                 if (isClientConnected == false)
                 {
-                    (clearSnapButton).Enabled = _isDebugPlay;
-                    debugLink.Enabled = _isDebugPlay;
+                    (stepButton).Enabled = _isDebugPlay;
+                    stepLink.Enabled = _isDebugPlay;
                     taskTabs.IsDebugStarted = true;
                     taskViewer.NormalView.IsDebugStarted = true;
 

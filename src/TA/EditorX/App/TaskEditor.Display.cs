@@ -105,7 +105,7 @@ namespace TA.EditorX.App
                 // Pushes the tab's stored flag to the menu check and the viewer so both match the
                 // active tab.
                 bool CBSCommands = taskTabs.ActiveTasklabel.HighlighNonCBSCommands;
-                contextRenameMenuItem.Checked = CBSCommands;
+                highlightMenuItem.Checked = CBSCommands;
                 taskTabs.ActiveTasklabel.HighlighNonCBSCommands = CBSCommands;
                 GetTaskViewer().HighlightNonCBSCommand(CBSCommands);
             }
@@ -116,7 +116,7 @@ namespace TA.EditorX.App
         /// </summary>
         private void SetHighlightMenuVisible(bool visiblility)
         {
-            contextRenameMenuItem.Visible = visiblility;
+            highlightMenuItem.Visible = visiblility;
             // Hiding the menu also turns highlighting off, so the task is not left highlighted
             // with no menu item to clear it.
             if(visiblility==false)
@@ -130,7 +130,7 @@ namespace TA.EditorX.App
             try
             {
                 bool CBSCommands;
-                if (contextRenameMenuItem.CheckState == CheckState.Checked)
+                if (highlightMenuItem.CheckState == CheckState.Checked)
                 {
                     CBSCommands=true;
                 }

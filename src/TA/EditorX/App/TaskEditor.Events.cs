@@ -266,7 +266,7 @@ namespace TA.EditorX.App
             if (GetTaskViewer() == null)
             {
                 //Options should be disabled when no task is present
-                this.commandsMenuItem2.Enabled = false;
+                this.runTaskMenuItem.Enabled = false;
                 return;
             }
             TaskViewer oTaskViewer = GetTaskViewer();
@@ -275,13 +275,13 @@ namespace TA.EditorX.App
                 // Commands are offered only when the task has at least one command, and Run Task
                 // follows the Run button: usable only on a saved, unchanged task.
                 if (oTaskViewer.Task.Commands.Count > 0)
-                    this.commandsMenuItem2.Enabled = TaskTabStrip.Enabled && TaskTabStrip.ButtonEnabled;
+                    this.runTaskMenuItem.Enabled = runButton.Enabled && runButton.ButtonEnabled;
                 else
-                    this.commandsMenuItem2.Enabled = false;
+                    this.runTaskMenuItem.Enabled = false;
             }
             else
             {
-                this.commandsMenuItem2.Enabled = false;
+                this.runTaskMenuItem.Enabled = false;
             }
         }
 
@@ -295,13 +295,13 @@ namespace TA.EditorX.App
             if (GetTaskViewer() == null)
             {
                 //Options should be disabled when no task is present
-                this.logMenuItem.Enabled = false;
+                this.variableManagerMenuItem.Enabled = false;
                 return;
             }
             
                 // Unlike the commands menu, this item is enabled whenever a viewer exists, even
                 // for a task with no commands.
-                this.logMenuItem.Enabled = true;
+                this.variableManagerMenuItem.Enabled = true;
           
         }
 
@@ -366,26 +366,26 @@ namespace TA.EditorX.App
 
             newTaskButton.ButtonBackGroundImage = Global.GetImage("newTask.png");
             newTaskButton.ButtonDisableImage = Global.GetImage("newTaskD.png");
-            eoZAU6Xlor.ButtonDisableImage = Global.GetImage("openD.png");
-            eoZAU6Xlor.ButtonBackGroundImage = Global.GetImage("openTask.png");
-            runButton.ButtonDisableImage = Global.GetImage("saveD.png");
-            runButton.ButtonBackGroundImage = Global.GetImage("savetask.png");
+            openTaskButton.ButtonDisableImage = Global.GetImage("openD.png");
+            openTaskButton.ButtonBackGroundImage = Global.GetImage("openTask.png");
+            saveButton.ButtonDisableImage = Global.GetImage("saveD.png");
+            saveButton.ButtonBackGroundImage = Global.GetImage("savetask.png");
 
             // The watch menu item exists only while the debug view is on. Its text follows the
             // current altLabelActive value.
             if (_showingDebugView)
             {
-                breakpointsMenuItem.Visible = true;
+                watchMenuItem.Visible = true;
 
 
                 if (altLabelActive)
-                    breakpointsMenuItem.Text = AppConstants.ShowNotificationVar;
+                    watchMenuItem.Text = AppConstants.ShowNotificationVar;
                 else
-                    breakpointsMenuItem.Text = AppConstants.HideNotificationVar;
+                    watchMenuItem.Text = AppConstants.HideNotificationVar;
             }
             else
             {
-                breakpointsMenuItem.Visible = false;
+                watchMenuItem.Visible = false;
             }
             menuButton.ButtonBackGroundImage = Global.GetImage("TaskToolsActiveb.png");
             menuButton.BringToFront();
@@ -1074,14 +1074,14 @@ namespace TA.EditorX.App
             if (altLabelActive)
             {
                 altLabelActive = false;
-                breakpointsMenuItem.Text = AppConstants.EnableInspectAll;
+                watchMenuItem.Text = AppConstants.EnableInspectAll;
                 TaskViewer oTaskViewer = GetTaskViewer();                
                 oTaskViewer.EnableDisableVarWatch(false);                
             }
             else
             {
                 altLabelActive = true;
-                breakpointsMenuItem.Text = AppConstants.DisableInspectAll;
+                watchMenuItem.Text = AppConstants.DisableInspectAll;
                 TaskViewer oTaskViewer = GetTaskViewer();
                 oTaskViewer.EnableDisableVarWatch(true);
             }

@@ -291,43 +291,43 @@ namespace TA.EditorX.App
 
 		private void SetControlsEnabled(bool value)
 		{
-			if (debugLinkLabel.Text.Equals(AppConstants.TextWithOutShortCut))
+			if (debugViewLink.Text.Equals(AppConstants.TextWithOutShortCut))
 			{
-				runButton2.Enabled = value;
-				debugLinkLabel.Enabled = value;
-				breakpointLink.Enabled = value;
-				breakpointButton2.Enabled = value;
+				debugViewButton.Enabled = value;
+				debugViewLink.Enabled = value;
+				debugLink.Enabled = value;
+				debugButton.Enabled = value;
 
 				if (value)
 				{
 					// These two controls always take the opposite of value.
-					debugLink.Enabled = !value;
-					clearSnapButton.Enabled = !value;
+					stepLink.Enabled = !value;
+					stepButton.Enabled = !value;
 				}
 				else
 				{
-					debugLink.Enabled = value;
-					clearSnapButton.Enabled = value;
+					stepLink.Enabled = value;
+					stepButton.Enabled = value;
 				}
 
-				LinkLabel1.Enabled = value;
-				breakpointButton.Enabled = value;
-				breakpointsLink.Enabled = value;
-				stepOutButton.Enabled = value;
+				clearBreakpointsLink.Enabled = value;
+				continueButton.Enabled = value;
+				stopLink.Enabled = value;
+				stopButton.Enabled = value;
 				debugHintLabel.Visible = value;
-				pauseMenuItem.Enabled = value;
-				stepOverMenuItem.Enabled = value;
+				continueMenuItem.Enabled = value;
+				stepMenuItem.Enabled = value;
 				stepIntoMenuItem.Enabled = value;
-				runToCursorMenuItem.Enabled = value;
+				runFromStepMenuItem.Enabled = value;
 				stopDebugMenuItem.Enabled = value;
 			}
 			else
 			{
-				runButton2.Enabled = value;
-				debugLinkLabel.Enabled = value;
+				debugViewButton.Enabled = value;
+				debugViewLink.Enabled = value;
 			}
 
-			debugMenuItem2.Enabled = value;
+			debugViewMenuItem.Enabled = value;
 			certificateButton.Enabled = value;
 			certificateLink.Enabled = value;
 
@@ -335,15 +335,15 @@ namespace TA.EditorX.App
 			// command menus stay disabled whatever value is.
 			if (taskTabs.ActiveTasklabel != null && taskTabs.ActiveTasklabel.IsTaskUnSaved)
 			{
-				TaskTabStrip.ButtonEnabled = false;
-				stepMenuItem.Enabled = false;
-				commandsMenuItem2.Enabled = false;
+				runButton.ButtonEnabled = false;
+				startDebuggingMenuItem.Enabled = false;
+				runTaskMenuItem.Enabled = false;
 			}
 			else
 			{
-				TaskTabStrip.ButtonEnabled = value;
-				stepMenuItem.Enabled = value;
-				commandsMenuItem2.Enabled = value;
+				runButton.ButtonEnabled = value;
+				startDebuggingMenuItem.Enabled = value;
+				runTaskMenuItem.Enabled = value;
 			}
 		}
 

@@ -22,26 +22,26 @@ namespace TA.EditorX.App
         private bool _showingDebugView;
         private bool _showingStandardView;
         private bool altLabelActive;
-        private ToolStripMenuItem debugMenuItem2;
-        private ToolStripMenuItem pauseMenuItem;
-        private ToolStripMenuItem stepOverMenuItem;
+        private ToolStripMenuItem debugViewMenuItem;
+        private ToolStripMenuItem continueMenuItem;
+        private ToolStripMenuItem stepMenuItem;
         private ToolStripMenuItem stepIntoMenuItem;
-        private ToolStripMenuItem runToCursorMenuItem;
+        private ToolStripMenuItem runFromStepMenuItem;
         private ToolStripMenuItem stopDebugMenuItem;
-        private LinkLabel debugLinkLabel;
-        private LinkLabel breakpointsLink;
-        private LinkLabel spy_LLABEL;
+        private LinkLabel debugViewLink;
+        private LinkLabel stopLink;
+        private LinkLabel continueLink;
+        private LinkLabel stepLink;
         private LinkLabel debugLink;
-        private LinkLabel breakpointLink;
-        private AACommandButton breakpointButton2;
-        private AACommandButton clearSnapButton;
-        private AACommandButton breakpointButton;
-        private AACommandButton stepOutButton;
+        private AACommandButton debugButton;
+        private AACommandButton stepButton;
+        private AACommandButton continueButton;
+        private AACommandButton stopButton;
         private AALabel debugHintLabel;
         private FlowLayoutPanel categoryPanel;
-        private TreeView mWindowTreeView;
+        private TreeView navigationTree;
         private TaskViewer taskViewer;
-        private ToolStripMenuItem breakpointsMenuItem;
+        private ToolStripMenuItem watchMenuItem;
 
         #endregion
 
@@ -59,7 +59,7 @@ namespace TA.EditorX.App
 
             try
             {
-                var node = mWindowTreeView.Nodes["NodeOptions"];
+                var node = navigationTree.Nodes["NodeOptions"];
                 if (node != null)
                 {
                     var nds = node.Nodes["NodesOptionsMainApplicationOptions"];
@@ -79,19 +79,19 @@ namespace TA.EditorX.App
                 }
                 node.EnsureVisible();
 
-                if (mWindowTreeView.Nodes["NodeCommands"] != null)
-                    mWindowTreeView.Nodes["NodeCommands"].Remove();
-                if (mWindowTreeView.Nodes["NodeConditionals"] != null)
-                    mWindowTreeView.Nodes["NodeConditionals"].Remove();
-                if (mWindowTreeView.Nodes["NodeFileSystem"] != null)
-                    mWindowTreeView.Nodes["NodeFileSystem"].Remove();
-                if (mWindowTreeView.Nodes["NodeLoops"] != null)
-                    mWindowTreeView.Nodes["NodeLoops"].Remove();
-                if (mWindowTreeView.Nodes["NodeLists"] != null)
-                    mWindowTreeView.Nodes["NodeLists"].Remove();
-                if (mWindowTreeView.Nodes["NodeDataTables"] != null)
-                    mWindowTreeView.Nodes["NodeDataTables"].Remove();
-                var nodeScripting = mWindowTreeView.Nodes["NodeScripting"];
+                if (navigationTree.Nodes["NodeCommands"] != null)
+                    navigationTree.Nodes["NodeCommands"].Remove();
+                if (navigationTree.Nodes["NodeConditionals"] != null)
+                    navigationTree.Nodes["NodeConditionals"].Remove();
+                if (navigationTree.Nodes["NodeFileSystem"] != null)
+                    navigationTree.Nodes["NodeFileSystem"].Remove();
+                if (navigationTree.Nodes["NodeLoops"] != null)
+                    navigationTree.Nodes["NodeLoops"].Remove();
+                if (navigationTree.Nodes["NodeLists"] != null)
+                    navigationTree.Nodes["NodeLists"].Remove();
+                if (navigationTree.Nodes["NodeDataTables"] != null)
+                    navigationTree.Nodes["NodeDataTables"].Remove();
+                var nodeScripting = navigationTree.Nodes["NodeScripting"];
                 if (nodeScripting != null)
                 {
                     var nodes = nodeScripting.Nodes["NodeScriptingAllTasks"];
@@ -121,7 +121,7 @@ namespace TA.EditorX.App
                 }
                 nodeScripting.EnsureVisible();
 
-                var nodeDebug = mWindowTreeView.Nodes["NodeDebug"];
+                var nodeDebug = navigationTree.Nodes["NodeDebug"];
                 if (nodeDebug != null)
                 {
                     // Empties the debug branch back to front before the fixed entries are added
@@ -160,7 +160,7 @@ namespace TA.EditorX.App
                 }
                 nodeScripting.EnsureVisible();
 
-                var nodeTools = mWindowTreeView.Nodes["NodeTools"];
+                var nodeTools = navigationTree.Nodes["NodeTools"];
                 if (nodeTools != null)
                 {
                     for (var index = nodeTools.Nodes.Count - 1; index >= 0; index--)
@@ -171,7 +171,7 @@ namespace TA.EditorX.App
                 }
                 nodeTools.EnsureVisible();
 
-                var nodeView = mWindowTreeView.Nodes["NodeView"];
+                var nodeView = navigationTree.Nodes["NodeView"];
                 if (nodeView != null)
                 {
                     var nodeViewItem1 = nodeView.Nodes["NodeViewItem1"];
@@ -489,21 +489,21 @@ namespace TA.EditorX.App
                 if (!_showingDebugView)
                 {
                     _showingDebugView = true;
-                    breakpointsMenuItem.Visible = true;
+                    watchMenuItem.Visible = true;
 
                     // altLabelActive is only updated at the end when a TaskViewer exists, so this
                     // label reflects the state left by an earlier toggle.
                     if (altLabelActive)
                     {
-                        breakpointsMenuItem.Text = "Hide Result";
+                        watchMenuItem.Text = "Hide Result";
                     }
                     else
                     {
-                        breakpointsMenuItem.Text = "Show Result";
+                        watchMenuItem.Text = "Show Result";
                     }
 
-                    debugLinkLabel.Text = "Hide Command Description";
-                    debugMenuItem2.Text = "Hide Command Browser";
+                    debugViewLink.Text = "Hide Command Description";
+                    debugViewMenuItem.Text = "Hide Command Browser";
                 }
                 else
                 {
@@ -513,34 +513,34 @@ namespace TA.EditorX.App
 
                     _showingDebugView = false;
 
-                    breakpointsMenuItem.Visible = false;
+                    watchMenuItem.Visible = false;
 
-                    debugLinkLabel.Text = "Show Command Description";
-                    debugMenuItem2.Text = "Show Command Browser";
+                    debugViewLink.Text = "Show Command Description";
+                    debugViewMenuItem.Text = "Show Command Browser";
                 }
 
-                breakpointLink.Visible = _showingDebugView;
-                breakpointButton2.Visible = _showingDebugView;
-
                 debugLink.Visible = _showingDebugView;
-                clearSnapButton.Visible = _showingDebugView;
+                debugButton.Visible = _showingDebugView;
+
+                stepLink.Visible = _showingDebugView;
+                stepButton.Visible = _showingDebugView;
 
                 // These two stay visible in debug view but can only be used while a client is
                 // connected.
-                debugLink.Enabled = isClientConnected;
-                clearSnapButton.Enabled = isClientConnected;
+                stepLink.Enabled = isClientConnected;
+                stepButton.Enabled = isClientConnected;
 
-                spy_LLABEL.Visible = _showingDebugView;
-                breakpointButton.Visible = _showingDebugView;
+                continueLink.Visible = _showingDebugView;
+                continueButton.Visible = _showingDebugView;
 
-                breakpointsLink.Visible = _showingDebugView;
-                stepOutButton.Visible = _showingDebugView;
+                stopLink.Visible = _showingDebugView;
+                stopButton.Visible = _showingDebugView;
                 debugHintLabel.Visible = _showingDebugView;
 
-                pauseMenuItem.Enabled = _showingDebugView;
-                stepOverMenuItem.Enabled = _showingDebugView;
+                continueMenuItem.Enabled = _showingDebugView;
+                stepMenuItem.Enabled = _showingDebugView;
                 stepIntoMenuItem.Enabled = _showingDebugView;
-                runToCursorMenuItem.Enabled = _showingDebugView;
+                runFromStepMenuItem.Enabled = _showingDebugView;
                 stopDebugMenuItem.Enabled = _showingDebugView;
 
                 // The editor calls are made only when a TaskViewer is found. Without one, only
@@ -550,7 +550,7 @@ namespace TA.EditorX.App
                 {
                     editor.EnableDisableNormalView(isClientConnected);
                     editor.EnableDisableDebug(_showingDebugView);
-                    breakpointsMenuItem.Visible = _showingDebugView;
+                    watchMenuItem.Visible = _showingDebugView;
                     altLabelActive = _showingDebugView;
                     editor.EnableDisableBreakPoints(_showingStandardView);
                     editor.RefreshList();
