@@ -359,7 +359,7 @@ namespace TaskEditor.Tests
             try
             {
                 Call(editor, "OpenTaskTab", "debugged", false, path);
-                Call(editor, "OnDebugRefresh", null, null);
+                Call(editor, "OnDebugViewClick", null, null);
                 var watch = Get<ListView>(Viewer(editor).NormalView.VariableManager, "list");
                 watch.Items[0].Checked = true;
 

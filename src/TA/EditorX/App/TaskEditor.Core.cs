@@ -21,7 +21,7 @@ namespace TA.EditorX.App
     public partial class TaskEditor
     {
         /// <summary>A window message that lets the editor close instead of hiding (the session ends).</summary>
-        private const int SecondaryButtonTop = 0x0011;
+        private const int WM_QUERYENDSESSION = 0x0011;
 
         private delegate void DragItemHandler(TreeNode node, DragDropEffects effects);
         private delegate void NotifyHandler();
@@ -40,10 +40,10 @@ namespace TA.EditorX.App
 
         private string configFilePath;
         private Point dragLocation;
-        private bool isLoaded;
+        private bool snapImagesOn;
         private bool isLicensed;
         private bool exitRequested;
-        private bool isAutoRefresh;
+        private bool isSessionEnding;
         private bool hasCertificate;
         private Routines.CertificateTypes certificateType;
         private bool _isDebugPlay;
@@ -55,7 +55,7 @@ namespace TA.EditorX.App
         private volatile bool isAcknowledged;
         private int currentCommandIndex;
         private string runningTaskPath;
-        private Thread backgroundThread;
+        private Thread refreshThread;
         private Server communicationServer;
 
         public TaskEditor()
@@ -111,7 +111,7 @@ namespace TA.EditorX.App
         }
 
         /// <summary>Save controls: usable while the active task has unsaved changes.</summary>
-        private void SetRunControlsEnabled(bool enabled)
+        private void SetSaveControlsEnabled(bool enabled)
         {
             saveButton.Enabled = saveButton.ButtonEnabled = enabled;
             newTaskButton.Enabled = newTaskButton.ButtonEnabled = enabled;
@@ -119,7 +119,7 @@ namespace TA.EditorX.App
         }
 
         /// <summary>Run and debug controls: usable once the active task is saved.</summary>
-        private void SetStepControlsEnabled(bool enabled)
+        private void SetRunControlsEnabled(bool enabled)
         {
             runButton.Enabled = runButton.ButtonEnabled = enabled;
             debugButton.Enabled = debugButton.ButtonEnabled = enabled;
@@ -146,8 +146,8 @@ namespace TA.EditorX.App
         {
             var viewer = GetTaskViewer();
             if (viewer == null) return;
-            isLoaded = !isLoaded;
-            if (!isLoaded)
+            snapImagesOn = !snapImagesOn;
+            if (!snapImagesOn)
                 ClearSnapPoints(viewer.Task);
             else
                 foreach (var index in viewer.GetTaskViewerStatus().SelectedIndexCollection)

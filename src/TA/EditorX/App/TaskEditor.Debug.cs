@@ -116,8 +116,8 @@ namespace TA.EditorX.App
 					// An empty message from SaveTask means the save succeeded.
 					if (message == "")
 					{ 
-						SetRunControlsEnabled(false);
-						SetStepControlsEnabled(true);  
+						SetSaveControlsEnabled(false);
+						SetRunControlsEnabled(true);  
 
 						AddToRecentFiles(viewer.Task.FilePath);
 
@@ -283,7 +283,7 @@ namespace TA.EditorX.App
 
 		}
  
-		private void RefreshAllTabs(object sender, System.EventArgs e)
+		private void OnStepButtonClick(object sender, System.EventArgs e)
 		{
 			OnStepClick(null, null);
 		}
@@ -291,7 +291,7 @@ namespace TA.EditorX.App
 		/// <summary>
 		/// The edit menus are enabled only while at least one tab is open.
 		/// </summary>
-		private void Tasks_Add(object sender, System.EventArgs e)
+		private void OnTabsChanged(object sender, System.EventArgs e)
 		{
 			if (taskTabs.Controls.Count == 0)
             {
@@ -309,7 +309,7 @@ namespace TA.EditorX.App
 			toolsMenu.Enabled = isTrue;
 		}
 
-		private void mnuEdit_Undo_Click(object sender, System.EventArgs e)
+		private void OnUndoClicked(object sender, System.EventArgs e)
 		{
 			try
 			{  
@@ -423,11 +423,11 @@ namespace TA.EditorX.App
             {
                 // Only one refresh thread is kept; StopDebugSession aborts it and sets it back to
                 // null.
-                if (backgroundThread == null)
+                if (refreshThread == null)
                 {
-                    backgroundThread = new Thread(new ThreadStart(KeepUiRefreshing));
-                    backgroundThread.Priority = ThreadPriority.Normal;
-                    backgroundThread.Start();
+                    refreshThread = new Thread(new ThreadStart(KeepUiRefreshing));
+                    refreshThread.Priority = ThreadPriority.Normal;
+                    refreshThread.Start();
                 }
 
                 isDebugSessionActive = true;
@@ -520,7 +520,7 @@ namespace TA.EditorX.App
 
                 if (_isDebugPlay == false)
                 {
-                    SetStepControlsEnabled(true);
+                    SetRunControlsEnabled(true);
                 }
 
             }
@@ -842,12 +842,12 @@ namespace TA.EditorX.App
 			{
 
 
-				if ((backgroundThread != null && backgroundThread.IsAlive))
+				if ((refreshThread != null && refreshThread.IsAlive))
 				{
-					backgroundThread.Abort();
+					refreshThread.Abort();
 
 
-					backgroundThread = null;
+					refreshThread = null;
 				}
 				if (stopDebugUIMI == null)
 				{

@@ -104,9 +104,9 @@ namespace TA.EditorX.App
             {
                 // Pushes the tab's stored flag to the menu check and the viewer so both match the
                 // active tab.
-                bool CBSCommands = taskTabs.ActiveTasklabel.HighlighNonCBSCommands;
+                bool CBSCommands = taskTabs.ActiveTasklabel.HighlightNonCBSCommands;
                 highlightMenuItem.Checked = CBSCommands;
-                taskTabs.ActiveTasklabel.HighlighNonCBSCommands = CBSCommands;
+                taskTabs.ActiveTasklabel.HighlightNonCBSCommands = CBSCommands;
                 GetTaskViewer().HighlightNonCBSCommand(CBSCommands);
             }
             catch { }
@@ -121,7 +121,7 @@ namespace TA.EditorX.App
             // with no menu item to clear it.
             if(visiblility==false)
             {
-                taskTabs.ActiveTasklabel.HighlighNonCBSCommands=false;
+                taskTabs.ActiveTasklabel.HighlightNonCBSCommands=false;
             }
             ApplyHighlightSetting();
         }
@@ -138,7 +138,7 @@ namespace TA.EditorX.App
                 {
                     CBSCommands=false;
                 }
-                taskTabs.ActiveTasklabel.HighlighNonCBSCommands = CBSCommands;
+                taskTabs.ActiveTasklabel.HighlightNonCBSCommands = CBSCommands;
                 GetTaskViewer().HighlightNonCBSCommand(CBSCommands);
             }
             catch { }

@@ -106,12 +106,12 @@ namespace TA.EditorX.App
 
         protected override void WndProc(ref Message m)
         {
-            if (m.Msg == SecondaryButtonTop)
+            if (m.Msg == WM_QUERYENDSESSION)
             {
-                // This only sets isAutoRefresh. Afterwards OnFormClosing no longer hides the form
+                // This only sets isSessionEnding. Afterwards OnFormClosing no longer hides the form
                 // and lets it close, even if exitRequested is false or an exception is raised.
                 // base.WndProc still runs for every message, including this one.
-                isAutoRefresh = true;
+                isSessionEnding = true;
             }
             base.WndProc(ref m);
         }
@@ -153,13 +153,13 @@ namespace TA.EditorX.App
                 {
                     isUIopen = true;
 
-                    if (!isAutoRefresh)
+                    if (!isSessionEnding)
                         this.Hide();
 
-                    // Only an explicit exit request or the isAutoRefresh flag lets the form really
+                    // Only an explicit exit request or the isSessionEnding flag lets the form really
                     // close. An ordinary close after all tabs are closed is cancelled, and the
                     // form stays hidden with the process still running.
-                    if ((exitRequested == true) || isAutoRefresh)
+                    if ((exitRequested == true) || isSessionEnding)
                     {
                         exitRequested = false;
                         e.Cancel = false;
@@ -186,9 +186,9 @@ namespace TA.EditorX.App
                 Log.Write(Log.Modules.TaskEditor, Log.LogTypes.Error, "Error occured while closing UI", string.Empty, ex);
                 MessageBox.Show(ex.Message, ex.Source, MessageBoxButtons.OK, MessageBoxIcon.Error);
 
-                // After an error, only the isAutoRefresh path forces the form to close. Otherwise
+                // After an error, only the isSessionEnding path forces the form to close. Otherwise
                 // e.Cancel keeps whatever was set before the exception.
-                if (isAutoRefresh)
+                if (isSessionEnding)
                 {
                     Process[] store = Process.GetProcessesByName("TaskbarApplication");
                     if (store.Length > 0)
@@ -257,11 +257,11 @@ namespace TA.EditorX.App
         }
 
         /// <summary>
-        /// Occurs when user Right clicks on Tab
+        /// Occurs when the Debug menu opens.
         /// </summary>        
         /// <param name="sender">The Object raising the event.</param>
         /// <param name="e">The EventArgs.</param>
-        private void UpdateCommandsMenu(object sender, EventArgs e)
+        private void UpdateDebugMenu(object sender, EventArgs e)
         {
             if (GetTaskViewer() == null)
             {
@@ -286,11 +286,11 @@ namespace TA.EditorX.App
         }
 
         /// <summary>
-        /// Occurs when user Right clicks on Tab
+        /// Occurs when the Tools menu opens.
         /// </summary>        
         /// <param name="sender">The Object raising the event.</param>
         /// <param name="e">The EventArgs.</param>
-        private void UpdateWatchMenu(object sender, EventArgs e)
+        private void UpdateToolsMenu(object sender, EventArgs e)
         {
             if (GetTaskViewer() == null)
             {
@@ -372,13 +372,13 @@ namespace TA.EditorX.App
             saveButton.ButtonBackGroundImage = Global.GetImage("savetask.png");
 
             // The watch menu item exists only while the debug view is on. Its text follows the
-            // current altLabelActive value.
+            // current varWatchOn value.
             if (_showingDebugView)
             {
                 watchMenuItem.Visible = true;
 
 
-                if (altLabelActive)
+                if (varWatchOn)
                     watchMenuItem.Text = AppConstants.ShowNotificationVar;
                 else
                     watchMenuItem.Text = AppConstants.HideNotificationVar;
@@ -648,18 +648,18 @@ namespace TA.EditorX.App
                     this.taskViewer.SetTaskviewer(taskTab.TaskViewerStatus);
                 }
 
-                // A task with no file path enables the run controls and disables the step
-                // controls. A task with a file uses its unsaved state: unsaved enables run and
-                // disables step, saved does the opposite.
+                // A task with no file path enables the save controls and disables the run
+                // controls. A task with a file uses its unsaved state: unsaved enables save and
+                // disables run, saved does the opposite.
                 if (string.IsNullOrEmpty(taskTab.Task.FilePath))
                 {
-                    SetRunControlsEnabled(true);
-                    SetStepControlsEnabled(false);
+                    SetSaveControlsEnabled(true);
+                    SetRunControlsEnabled(false);
                 }
                 else
                 {
-                    SetRunControlsEnabled(taskTab.IsTaskUnSaved);
-                    SetStepControlsEnabled(!taskTab.IsTaskUnSaved);
+                    SetSaveControlsEnabled(taskTab.IsTaskUnSaved);
+                    SetRunControlsEnabled(!taskTab.IsTaskUnSaved);
                 }
                 //enableing the commands as task can be switched from different places.
                 copyMenuItem.Enabled = true;
@@ -1070,17 +1070,17 @@ namespace TA.EditorX.App
         private void OnWatchToggleClick(object sender, EventArgs e)
         {
            
-            // Each click flips altLabelActive and changes watching on the current viewer to match.
-            if (altLabelActive)
+            // Each click flips varWatchOn and changes watching on the current viewer to match.
+            if (varWatchOn)
             {
-                altLabelActive = false;
+                varWatchOn = false;
                 watchMenuItem.Text = AppConstants.EnableInspectAll;
                 TaskViewer oTaskViewer = GetTaskViewer();                
                 oTaskViewer.EnableDisableVarWatch(false);                
             }
             else
             {
-                altLabelActive = true;
+                varWatchOn = true;
                 watchMenuItem.Text = AppConstants.DisableInspectAll;
                 TaskViewer oTaskViewer = GetTaskViewer();
                 oTaskViewer.EnableDisableVarWatch(true);

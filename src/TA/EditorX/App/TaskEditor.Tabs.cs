@@ -165,17 +165,17 @@ namespace TA.EditorX.App
 					taskViewer.OpenTask();
 				}
 
-				// Normal mode starts with run controls enabled and step controls disabled;
+				// Normal mode starts with save controls enabled and run controls disabled;
 				// otherwise the reverse.
 				if (setAlwaysNormal)
 				{
-					this.SetRunControlsEnabled(true);
-					this.SetStepControlsEnabled(false);
+					this.SetSaveControlsEnabled(true);
+					this.SetRunControlsEnabled(false);
 				}
 				else
 				{
-					this.SetRunControlsEnabled(false);
-					this.SetStepControlsEnabled(true);
+					this.SetSaveControlsEnabled(false);
+					this.SetRunControlsEnabled(true);
 				}
 				taskTab.Show();
 				this.FocusTaskViewer();
@@ -351,11 +351,11 @@ namespace TA.EditorX.App
 		{
 			try
 			{
-				// Step controls stay disabled unless the debug start at the given step succeeds.
-				SetStepControlsEnabled(false);
+				// Run controls stay disabled unless the debug start at the given step succeeds.
+				SetRunControlsEnabled(false);
 				if (TryStartDebugAt(index))
 				{
-					SetStepControlsEnabled(true);
+					SetRunControlsEnabled(true);
 				}
 			}
 			catch (Exception ex)
@@ -392,7 +392,7 @@ namespace TA.EditorX.App
 				}
 				else if (action == TaskActions.CommandEdited)
 				{
-					SetRunControlsEnabled(false);
+					SetSaveControlsEnabled(false);
 				}
 
 				if (GetTaskViewer() != null)
@@ -405,10 +405,10 @@ namespace TA.EditorX.App
 					{
 						taskTabs.ActiveTasklabel.Text = taskTabs.ActiveTasklabel.Text + "*";
 					}
-					// Whenever a viewer exists, the final state is run controls on and step
+					// Whenever a viewer exists, the final state is save controls on and run
 					// controls off, including after the edit branch above.
-					SetRunControlsEnabled(true);
-					SetStepControlsEnabled(false);
+					SetSaveControlsEnabled(true);
+					SetRunControlsEnabled(false);
 				}
 			}
 			catch (Exception ex)
@@ -421,13 +421,13 @@ namespace TA.EditorX.App
 		{
 			// The flag is set before the click handler runs, because the handler is called with
 			// null sender and event arguments.
-			isLoaded = toggle;
+			snapImagesOn = toggle;
 			OnSnapToggleClick(null, null);
 		}
 
 		public void taskViewer_OnEnableDisableVarWatch(bool toggle)
 		{
-			altLabelActive = toggle;
+			varWatchOn = toggle;
 			OnWatchToggleClick(null, null);
 		}
 
@@ -592,7 +592,7 @@ namespace TA.EditorX.App
 			}
 		}
 
-		private void OnDebugRefresh(object sender, EventArgs e)
+		private void OnDebugViewClick(object sender, EventArgs e)
 		{
 			ToggleDebugMode();
 		}
@@ -727,8 +727,8 @@ namespace TA.EditorX.App
 					// An empty result means the save succeeded.
 					if (saveResult.Length.Equals(0))
 					{
-						SetRunControlsEnabled(false);
-						SetStepControlsEnabled(true);
+						SetSaveControlsEnabled(false);
+						SetRunControlsEnabled(true);
 						AddToRecentFiles(selectedTab.Task.FilePath);
 						taskViewer.IsSaved = true;
 						return true;

@@ -21,7 +21,7 @@ namespace TA.EditorX.App
         private bool isClientConnected;
         private bool _showingDebugView;
         private bool _showingStandardView;
-        private bool altLabelActive;
+        private bool varWatchOn;
         private ToolStripMenuItem debugViewMenuItem;
         private ToolStripMenuItem continueMenuItem;
         private ToolStripMenuItem stepMenuItem;
@@ -491,9 +491,9 @@ namespace TA.EditorX.App
                     _showingDebugView = true;
                     watchMenuItem.Visible = true;
 
-                    // altLabelActive is only updated at the end when a TaskViewer exists, so this
+                    // varWatchOn is only updated at the end when a TaskViewer exists, so this
                     // label reflects the state left by an earlier toggle.
-                    if (altLabelActive)
+                    if (varWatchOn)
                     {
                         watchMenuItem.Text = "Hide Result";
                     }
@@ -551,7 +551,7 @@ namespace TA.EditorX.App
                     editor.EnableDisableNormalView(isClientConnected);
                     editor.EnableDisableDebug(_showingDebugView);
                     watchMenuItem.Visible = _showingDebugView;
-                    altLabelActive = _showingDebugView;
+                    varWatchOn = _showingDebugView;
                     editor.EnableDisableBreakPoints(_showingStandardView);
                     editor.RefreshList();
                 }

@@ -90,7 +90,7 @@ namespace TA.EditorX.Controller
             set { isTaskUnSaved = value; }
         }
 
-        public bool HighlighNonCBSCommands { get; set; }
+        public bool HighlightNonCBSCommands { get; set; }
 
         public TaskViewerStatus TaskViewerStatus { get; set; }
 
