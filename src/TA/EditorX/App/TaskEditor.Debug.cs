@@ -50,7 +50,7 @@ namespace TA.EditorX.App
 
 
 
-				bool variablefound = false;
+				bool breakPointCleared = false;
 
 				TaskViewer viewer = GetTaskViewer();
 
@@ -58,7 +58,7 @@ namespace TA.EditorX.App
                 {
 					if( viewer.Task.Commands[cnt].HasBreakPoint)
                     {
-						variablefound = true;
+						breakPointCleared = true;
 						viewer.Task.Commands[cnt].HasBreakPoint = false;
 					}	
 				
@@ -68,7 +68,7 @@ namespace TA.EditorX.App
 
 				// Offline, a task update is raised only when a breakpoint was actually cleared;
 				// with a player connected the change is only marked as not yet saved.
-				if( variablefound == true && !isClientConnected)
+				if( breakPointCleared == true && !isClientConnected)
                 {
 					taskViewer_OnTaskUpdate(TaskActions.None);
 				}
@@ -102,9 +102,9 @@ namespace TA.EditorX.App
 					// For an empty task, only Yes continues; No and Cancel both abort the save.
 					if (viewer.Task.Commands.Count == 0)
 					{
-						DialogResult resultSaveTaskct = MessageBox.Show(AppConstants.ElveRoTitle + " Editor returns empty file. Do you still want to overwrite this file", AppConstants.ElveRoTitle, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
+						DialogResult answer = MessageBox.Show(AppConstants.ElveRoTitle + " Editor returns empty file. Do you still want to overwrite this file", AppConstants.ElveRoTitle, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
 
-						if (resultSaveTaskct != DialogResult.Yes)
+						if (answer != DialogResult.Yes)
 						{
 							return;
 						}
@@ -249,7 +249,7 @@ namespace TA.EditorX.App
 					return 0;
 				}
 
-				bool isFirstTask = false;
+				bool windowActivated = false;
 				// Walks backwards because closing a tab can remove it from Controls.
 				for (int cnt = taskTabs.Controls.Count - 1; cnt >= 0; cnt--)
 				{
@@ -259,9 +259,9 @@ namespace TA.EditorX.App
 
 						// The window is brought forward once, before the first unsaved tab asks
 						// about saving.
-						if (tCloseTab.IsTaskUnSaved == true && isFirstTask == false)
+						if (tCloseTab.IsTaskUnSaved == true && windowActivated == false)
 						{
-							isFirstTask = true;
+							windowActivated = true;
 							ActivateWindow();
 						}
 
@@ -349,9 +349,8 @@ namespace TA.EditorX.App
 			{
 				TaskViewer viewer = GetTaskViewer();
 
-				foreach (ICommand c in viewer.Task.Commands)
+				foreach (ICommand cmd in viewer.Task.Commands)
 				{
-					Command cmd = (Command)c;
 					// Returns true at the first command that matches.
 					if(( cmd.Group.ToLower() == "system") && cmd.HasHook || cmd.HasSnapPoint)
 					{
@@ -400,8 +399,7 @@ namespace TA.EditorX.App
         public void DebugPlay(bool runFromStep)
         {
             bool debugPlayFailed = false;
-            TaskViewer viewer;
-            viewer = GetTaskViewer();
+            TaskViewer viewer = GetTaskViewer();
             if (viewer == null)
             {
                 return;
@@ -433,7 +431,7 @@ namespace TA.EditorX.App
                 isDebugSessionActive = true;
                 if (isClientConnected == false)
                 {
-                    (stepButton).Enabled = _isDebugPlay;
+                    stepButton.Enabled = _isDebugPlay;
                     stepLink.Enabled = _isDebugPlay;
                     taskTabs.IsDebugStarted = true;
                     taskViewer.NormalView.IsDebugStarted = true;
@@ -638,16 +636,16 @@ namespace TA.EditorX.App
 				// Continue is sent, each with a 50 ms pause.
 				if ((currentCommandIndex >= 0) && (viewer.Task.Commands[currentCommandIndex].HasHook))
 				{
-					Message messageSetAction = new Message();
-					messageSetAction.ActionName = Message.Actions.RemoveHook;
-					communicationServer.SendMessage(messageSetAction);
+					Message removeHookMessage = new Message();
+					removeHookMessage.ActionName = Message.Actions.RemoveHook;
+					communicationServer.SendMessage(removeHookMessage);
 					Thread.Sleep(50);
 				}
 				if ((currentCommandIndex >= 0) && (viewer.Task.Commands[currentCommandIndex].HasSnapPoint))
 				{
-					Message stopEventMessage = new Message();
-					stopEventMessage.ActionName = Message.Actions.RemoveSnapPoint;
-					communicationServer.SendMessage(stopEventMessage);
+					Message removeSnapPointMessage = new Message();
+					removeSnapPointMessage.ActionName = Message.Actions.RemoveSnapPoint;
+					communicationServer.SendMessage(removeSnapPointMessage);
 					Thread.Sleep(50);
 				}
 				Message message = new Message();
@@ -725,26 +723,24 @@ namespace TA.EditorX.App
 			{
 				Message messageShowVariable = new Message();
 				messageShowVariable.ActionName = Message.Actions.ShowVarAll;
-				string[] sourceVariable = null;
+				string[] watchVariables = null;
 
-				if (taskViewer.IsExpert == true)
+				if (taskViewer.IsExpert)
 				{
 					// The names are read on the thread that owns the expert view or the variable
 					// manager.
-					sourceVariable = (string[])taskViewer.Invoke(new ArgumentsProvider(GetWatchVariables));
+					watchVariables = (string[])taskViewer.Invoke(new ArgumentsProvider(GetWatchVariables));
 				}
 				else
 				{
-					sourceVariable = (string[])taskViewer.NormalView.VariableManager.Invoke(new ArgumentsProvider(GetWatchVariables));
+					watchVariables = (string[])taskViewer.NormalView.VariableManager.Invoke(new ArgumentsProvider(GetWatchVariables));
 				}
 
-				if (sourceVariable != null)
+				if (watchVariables != null)
 				{
-					String variableName = String.Empty;
-					foreach (string variable in sourceVariable)
+					foreach (string variable in watchVariables)
 					{
-						variableName = variable;
-						messageShowVariable.Parameters.Add(variableName, "");
+						messageShowVariable.Parameters.Add(variable, "");
 					}
 
 					communicationServer.SendMessage(messageShowVariable);
@@ -758,18 +754,12 @@ namespace TA.EditorX.App
 
 		private void HandleClientConnected()
 		{
-			MethodInvoker continuePlayMI = null;
-
 			SyncDebugLine();
 			isClientConnected = true;
 			_isVariableUpdated = false;
 			if (GetTaskViewer() != null)
 			{
-				if (continuePlayMI == null)
-				{
-					continuePlayMI = new MethodInvoker(ContinuePlay);
-				}
-				this.Invoke(continuePlayMI);
+				this.Invoke(new MethodInvoker(ContinuePlay));
 			}
 		}
 
@@ -834,10 +824,6 @@ namespace TA.EditorX.App
 		/// </summary>
 		private void StopDebugSession()
 		{
-			MethodInvoker stopDebugUIMI = null;
-			MethodInvoker resetMenuMI = null;
-
-
 			try
 			{
 
@@ -849,11 +835,7 @@ namespace TA.EditorX.App
 
 					refreshThread = null;
 				}
-				if (stopDebugUIMI == null)
-				{
-					stopDebugUIMI = new MethodInvoker(RefreshDebugState);
-				}
-				this.Invoke(stopDebugUIMI);
+				this.Invoke(new MethodInvoker(RefreshDebugState));
 
 				try
 				{
@@ -874,12 +856,7 @@ namespace TA.EditorX.App
 					Log.Write(Log.Modules.Editor, Log.LogTypes.Error, AppError.Err_EditTask_Stop_DebugComponent, String.Empty, error);
 				}
 
-				if (resetMenuMI == null)
-				{
-					resetMenuMI = new MethodInvoker(ResetTaskList);
-				}
-
-				this.Invoke(resetMenuMI);
+				this.Invoke(new MethodInvoker(ResetTaskList));
 			}
 			catch (Exception error)
 			{
@@ -919,10 +896,7 @@ namespace TA.EditorX.App
 		/// </summary>
 		private void HandleDebugMessage(Message msg)
 		{
-			MethodInvoker runOrContinueMI = null;
-			MethodInvoker stopDebug = null;
-			Message.Actions cmdName = msg.ActionName;
-			switch (cmdName)
+			switch (msg.ActionName)
 			{
 				case Message.Actions.ShowVarAll:
 				case Message.Actions.RemoveHook:
@@ -936,13 +910,9 @@ namespace TA.EditorX.App
 					return;
 
 				case Message.Actions.HookEvent:
-					if (runOrContinueMI == null)
-					{
-						runOrContinueMI = new MethodInvoker(RunOrContinue);
-					}
 					// BeginInvoke returns at once, so the receiving thread is not held while the
 					// UI thread runs RunOrContinue.
-					this.BeginInvoke(runOrContinueMI);
+					this.BeginInvoke(new MethodInvoker(RunOrContinue));
 					return;
 
 				case Message.Actions.CurLineNumber:
@@ -954,11 +924,7 @@ namespace TA.EditorX.App
 						StopDebugSession();
 						return;
 					}
-					if (stopDebug == null)
-					{
-						stopDebug = new MethodInvoker(InitializeSession);
-					}
-					this.BeginInvoke(stopDebug);
+					this.BeginInvoke(new MethodInvoker(InitializeSession));
 					return;
 
 				case Message.Actions.Variables:
