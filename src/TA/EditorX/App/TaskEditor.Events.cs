@@ -525,7 +525,6 @@ namespace TA.EditorX.App
         /// <param name="e">The DoWork EventArgs.</param>
         private void ProcessWorkerArgument(DoWorkEventArgs e)
         {
-            Object o = null;
             Object[] oArgs = null;
 
             bgWorkerArg value;
@@ -535,13 +534,11 @@ namespace TA.EditorX.App
             // read oArgs, which stays null in that form.
             if (e.Argument.GetType() == typeof(bgWorkerArg))
             {
-                o = e.Argument;
-                value = (bgWorkerArg)Enum.Parse(typeof(bgWorkerArg), o.ToString());
+                value = (bgWorkerArg)e.Argument;
             }
             else
             {
-                Object oEventArgs = e.Argument;
-                oArgs = (Object[])oEventArgs;
+                oArgs = (Object[])e.Argument;
                 value = (bgWorkerArg)Enum.Parse(typeof(bgWorkerArg), oArgs[0].ToString());
             }
 
@@ -556,16 +553,11 @@ namespace TA.EditorX.App
 
                 //Invoke GetTaskViewerStatus() in the task viewer
                 case bgWorkerArg.gettaskviewerstatus:
-                    TaskViewerStatus oViewer;
-                    TaskTab oTabPage;
-                    oTabPage = (TaskTab)oArgs[1];
+                    TaskTab oTabPage = (TaskTab)oArgs[1];
 
-                    Object oStaus;
                     // Invoke blocks the worker until the UI thread returns the status. The status
                     // is then stored on the tab from the worker thread.
-                    oStaus = this.taskViewer.Invoke(new GetTaskViewerStatusHandler(this.taskViewer.GetTaskViewerStatus), null);
-                    oViewer = (TaskViewerStatus)oStaus;
-                    oTabPage.TaskViewerStatus = oViewer;
+                    oTabPage.TaskViewerStatus = (TaskViewerStatus)this.taskViewer.Invoke(new GetTaskViewerStatusHandler(this.taskViewer.GetTaskViewerStatus), null);
                     break;
 
                 //Invoke SetTaskviewer() in TaskViewer
@@ -721,14 +713,14 @@ namespace TA.EditorX.App
                     if (dialogResult == DialogResult.Cancel)
                     {
                         taskTabs.ResetVisibleCount();
-                        taskTabs.EnsureVisible((TaskTab)taskTab);
+                        taskTabs.EnsureVisible(taskTab);
 
                         return false;
                     }
                     else if (dialogResult == DialogResult.Yes)
                     {
                         // If the save fails, the tab stays open.
-                        if (!SaveTaskTab((TaskTab)taskTab))
+                        if (!SaveTaskTab(taskTab))
                         {
                             return false;
                         }
@@ -742,8 +734,8 @@ namespace TA.EditorX.App
 
                 // MaintainDisplayTask is called while the tab is still in the collection, before
                 // RemoveTab takes it out.
-                taskTabs.MaintainDisplayTask((TaskTab)taskTab);
-                RemoveTab((TaskTab)taskTab);
+                taskTabs.MaintainDisplayTask(taskTab);
+                RemoveTab(taskTab);
                 GC.Collect();
                 return true;
             }
@@ -931,9 +923,9 @@ namespace TA.EditorX.App
                 foreach (TaskTab page in taskTabs.Controls)
                 {
                     ToolStripItem tsmiTabName = new ToolStripMenuItem();
-                    tsmiTabName.Text = page.Text.ToString();
+                    tsmiTabName.Text = page.Text;
                     if (!string.IsNullOrEmpty(page.Task.FilePath))
-                        tsmiTabName.ToolTipText = page.Task.FilePath.ToString();
+                        tsmiTabName.ToolTipText = page.Task.FilePath;
                     else
                         tsmiTabName.ToolTipText = page.Text;
                     // display the activated task in bold.
@@ -943,12 +935,12 @@ namespace TA.EditorX.App
                         // Labels can repeat, so bold is used only when both the label and the file
                         // path match the active tab, ignoring case.
                         if (taskTabs.ActiveTasklabel.Task.FilePath.ToLower() == page.Task.FilePath.ToLower())                       
-                            tsmiTabName.Font = new System.Drawing.Font("Tahoma", 8.25F, FontStyle.Bold, GraphicsUnit.Point, ((System.Byte)(0)));
+                            tsmiTabName.Font = new System.Drawing.Font("Tahoma", 8.25F, FontStyle.Bold, GraphicsUnit.Point, 0);
                         else
-                            tsmiTabName.Font = new System.Drawing.Font("Tahoma", 8.25F, FontStyle.Regular, GraphicsUnit.Point, ((System.Byte)(0)));
+                            tsmiTabName.Font = new System.Drawing.Font("Tahoma", 8.25F, FontStyle.Regular, GraphicsUnit.Point, 0);
                     }
                     else
-                        tsmiTabName.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, FontStyle.Regular, GraphicsUnit.Point, ((System.Byte)(0)));
+                        tsmiTabName.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, FontStyle.Regular, GraphicsUnit.Point, 0);
 
                     tsmiTabName.Click += new System.EventHandler(this.OnTabItemClick);
 
@@ -966,11 +958,9 @@ namespace TA.EditorX.App
         /// <param name="lStTaskName">Tab indexes</param>
         private void AddSortedTabItems(List<string> lStTaskName)
         {
-            List<Int32> liSortedOrder = new List<int>();
-
             // Each entry must parse as an integer and be a valid index into taskTabs.Controls.
             // Items are added in ascending index order.
-            liSortedOrder = lStTaskName.ConvertAll(strNumber => Convert.ToInt32(strNumber));
+            List<int> liSortedOrder = lStTaskName.ConvertAll(strNumber => Convert.ToInt32(strNumber));
             liSortedOrder.Sort();
 
             for (var Count = 0; Count < liSortedOrder.Count; Count++)
@@ -978,16 +968,16 @@ namespace TA.EditorX.App
                 TaskTab page = (TaskTab)taskTabs.Controls[liSortedOrder[Count]];
 
                 ToolStripItem tsmiTabName = new ToolStripMenuItem();
-                tsmiTabName.Text = page.Text.ToString();
+                tsmiTabName.Text = page.Text;
                 if (!string.IsNullOrEmpty(page.Task.FilePath))
-                    tsmiTabName.ToolTipText = page.Task.FilePath.ToString();
+                    tsmiTabName.ToolTipText = page.Task.FilePath;
                 else
                     tsmiTabName.ToolTipText = page.Text;
                 // display the activated task in bold.
                 if (taskTabs.ActiveTasklabel.Text.ToLower() == page.Text.ToLower())
-                    tsmiTabName.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, FontStyle.Bold, GraphicsUnit.Point, ((System.Byte)(0)));
+                    tsmiTabName.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, FontStyle.Bold, GraphicsUnit.Point, 0);
                 else
-                    tsmiTabName.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, FontStyle.Regular, GraphicsUnit.Point, ((System.Byte)(0)));
+                    tsmiTabName.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, FontStyle.Regular, GraphicsUnit.Point, 0);
 
                 tsmiTabName.Click += new System.EventHandler(this.OnTabItemClick);
 
@@ -1015,14 +1005,14 @@ namespace TA.EditorX.App
                         if (tData.ToolTipText.ToLower() == page.Task.FilePath.ToLower())
                         {
                             page.TabActivate();
-                            taskTabs.EnsureVisible((TaskTab)page);
+                            taskTabs.EnsureVisible(page);
                             break;
                         }
                     }
                     else
                     {
                         page.TabActivate();
-                        taskTabs.EnsureVisible((TaskTab)page);
+                        taskTabs.EnsureVisible(page);
                         break;
                     }
                 }
@@ -1075,15 +1065,13 @@ namespace TA.EditorX.App
             {
                 varWatchOn = false;
                 watchMenuItem.Text = AppConstants.EnableInspectAll;
-                TaskViewer oTaskViewer = GetTaskViewer();                
-                oTaskViewer.EnableDisableVarWatch(false);                
+                GetTaskViewer().EnableDisableVarWatch(false);
             }
             else
             {
                 varWatchOn = true;
                 watchMenuItem.Text = AppConstants.DisableInspectAll;
-                TaskViewer oTaskViewer = GetTaskViewer();
-                oTaskViewer.EnableDisableVarWatch(true);
+                GetTaskViewer().EnableDisableVarWatch(true);
             }
           
         }
