@@ -32,14 +32,13 @@ namespace TA.EditorX.App
                 taskTree.Nodes.Clear();
                 taskTree.ImageList = taskController.GetGlobalIconList();
     
-                Dictionary<string, int> sortedDictionary = new Dictionary<string, int>();
-                sortedDictionary = MyXmlMap.GetNewCollection(string.Empty);
+                Dictionary<string, int> sortedDictionary = MyXmlMap.GetNewCollection(string.Empty);
     
-                foreach(var treeNode in sortedDictionary)
+                foreach(var entry in sortedDictionary)
                 {
                     // The same index is used for the normal and selected image, so a node's icon
                     // does not change when it is selected.
-                    TreeNode tnode = new TreeNode(treeNode.Key.ToString(), treeNode.Value,treeNode.Value);
+                    TreeNode tnode = new TreeNode(entry.Key, entry.Value,entry.Value);
                     taskTree.Nodes.Add(tnode);
                 }
     
@@ -58,7 +57,7 @@ namespace TA.EditorX.App
                 // With no active tab the title is left as it is.
                 if (taskTabs.ActiveTasklabel != null)
                 {    
-                    string aniWindowTextPrefix=taskTabs.ActiveTasklabel.Text;
+                    string title=taskTabs.ActiveTasklabel.Text;
                     if (!string.IsNullOrEmpty(taskTabs.ActiveTasklabel.Task.FilePath))
                     {
                         if (taskTabs.ActiveTasklabel.Text.Contains("*"))
@@ -66,19 +65,19 @@ namespace TA.EditorX.App
                             // Marks unsaved changes by putting the asterisk before the extension,
                             // e.g. "C:\App\Tasks\a.txt" with application path "C:\App" shows as
                             // "Tasks\a*.txt".
-                            aniWindowTextPrefix=(AppConstants.ElveRoTitle + " -" + taskTabs.ActiveTasklabel.Task.FilePath.Insert(taskTabs.ActiveTasklabel.Task.FilePath.Length - Path.GetExtension(taskTabs.ActiveTasklabel.Task.FilePath).Length, "*") + " [ " + AppConstants.ApplicationVersion + " ]").Replace(Routines.GetApplicationPath() + "\\", "");
+                            title=(AppConstants.ElveRoTitle + " -" + taskTabs.ActiveTasklabel.Task.FilePath.Insert(taskTabs.ActiveTasklabel.Task.FilePath.Length - Path.GetExtension(taskTabs.ActiveTasklabel.Task.FilePath).Length, "*") + " [ " + AppConstants.ApplicationVersion + " ]").Replace(Routines.GetApplicationPath() + "\\", "");
                         }
                         else
                         {
-                            aniWindowTextPrefix=(AppConstants.ElveRoTitle + " -" + taskTabs.ActiveTasklabel.Task.FilePath + " [ " + AppConstants.ApplicationVersion + " ]").Replace(Routines.GetApplicationPath() + "\\", "");
+                            title=(AppConstants.ElveRoTitle + " -" + taskTabs.ActiveTasklabel.Task.FilePath + " [ " + AppConstants.ApplicationVersion + " ]").Replace(Routines.GetApplicationPath() + "\\", "");
                         }
                     }
                     else
                     {
                         // A task with no file path is titled by its tab label instead.
-                        aniWindowTextPrefix= AppConstants.ElveRoTitle + " - " + aniWindowTextPrefix + " [ " + AppConstants.ApplicationVersion + " ]";
+                        title= AppConstants.ElveRoTitle + " - " + title + " [ " + AppConstants.ApplicationVersion + " ]";
                     }
-                    this.Text = aniWindowTextPrefix;    
+                    this.Text = title;    
                 }
             }
             catch{}
@@ -104,22 +103,22 @@ namespace TA.EditorX.App
             {
                 // Pushes the tab's stored flag to the menu check and the viewer so both match the
                 // active tab.
-                bool CBSCommands = taskTabs.ActiveTasklabel.HighlightNonCBSCommands;
-                highlightMenuItem.Checked = CBSCommands;
-                taskTabs.ActiveTasklabel.HighlightNonCBSCommands = CBSCommands;
-                GetTaskViewer().HighlightNonCBSCommand(CBSCommands);
+                bool highlight = taskTabs.ActiveTasklabel.HighlightNonCBSCommands;
+                highlightMenuItem.Checked = highlight;
+                taskTabs.ActiveTasklabel.HighlightNonCBSCommands = highlight;
+                GetTaskViewer().HighlightNonCBSCommand(highlight);
             }
             catch { }
         }
         /// <summary>
         /// Not wrapped in try, so a null active tab throws here.
         /// </summary>
-        private void SetHighlightMenuVisible(bool visiblility)
+        private void SetHighlightMenuVisible(bool visible)
         {
-            highlightMenuItem.Visible = visiblility;
+            highlightMenuItem.Visible = visible;
             // Hiding the menu also turns highlighting off, so the task is not left highlighted
             // with no menu item to clear it.
-            if(visiblility==false)
+            if(visible==false)
             {
                 taskTabs.ActiveTasklabel.HighlightNonCBSCommands=false;
             }
@@ -129,17 +128,9 @@ namespace TA.EditorX.App
         {
             try
             {
-                bool CBSCommands;
-                if (highlightMenuItem.CheckState == CheckState.Checked)
-                {
-                    CBSCommands=true;
-                }
-                else
-                {
-                    CBSCommands=false;
-                }
-                taskTabs.ActiveTasklabel.HighlightNonCBSCommands = CBSCommands;
-                GetTaskViewer().HighlightNonCBSCommand(CBSCommands);
+                bool highlight = highlightMenuItem.CheckState == CheckState.Checked;
+                taskTabs.ActiveTasklabel.HighlightNonCBSCommands = highlight;
+                GetTaskViewer().HighlightNonCBSCommand(highlight);
             }
             catch { }
         }

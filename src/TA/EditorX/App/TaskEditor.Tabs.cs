@@ -20,7 +20,7 @@ namespace TA.EditorX.App
 				{
 					return false;
 				}
-				bool boolean_result = false;
+				bool loadedFromFile = false;
 				if (taskViewer.IsExpert && (!taskViewer.ExpertView.ValidSyntax))
 				{
 					MessageBox.Show(ControllerConstants.SwitchingErrorMessage, Routines.GetProductTitle(), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
@@ -110,7 +110,7 @@ namespace TA.EditorX.App
 						loadingForm.Show();
 						System.Windows.Forms.Application.DoEvents();
 					}
-					boolean_result = true;
+					loadedFromFile = true;
 				}
 				else
 				{
@@ -119,7 +119,7 @@ namespace TA.EditorX.App
 				TaskTab taskTab = new TaskTab();
 				// Only a task loaded from an existing file starts as saved; a new empty task keeps
 				// the tab's default unsaved state.
-				if (boolean_result)
+				if (loadedFromFile)
 				{
 					taskTab.IsTaskUnSaved = false;
 				}
@@ -623,8 +623,6 @@ namespace TA.EditorX.App
 							System.Windows.Forms.Application.DoEvents();
 							string[] fileNames = openFileDialog.FileNames;
 
-							string incorrectFilepath;
-							string fileName;
 							foreach (string filename in fileNames)
 							{
 								// A file outside the application path stops the whole batch. Files
@@ -633,8 +631,7 @@ namespace TA.EditorX.App
 								if (!Routines.IsValidAAPath(filename))
 								{
 									loadingForm.Hide();
-									incorrectFilepath = Routines.GetApplicationPath() + ".aa";
-									MessageBox.Show(string.Format(AppConstants.msg_TaskNotFromApplicationPath, incorrectFilepath), AppConstants.title_MsgboxElveRo, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+									MessageBox.Show(string.Format(AppConstants.msg_TaskNotFromApplicationPath, Routines.GetApplicationPath() + ".aa"), AppConstants.title_MsgboxElveRo, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 									return;
 								}
 
@@ -645,8 +642,7 @@ namespace TA.EditorX.App
 
 								// The last folder used is saved for the next dialog even when
 								// opening the file failed.
-								fileName = System.IO.Path.GetDirectoryName(filename);
-								configFilePath = fileName;
+								configFilePath = System.IO.Path.GetDirectoryName(filename);
 								SaveConfigFilePath();
 							}
 						}
