@@ -9,8 +9,8 @@ using Xunit;
 namespace TaskEditor.Tests
 {
     /// <summary>
-    /// The task viewer as TaskEditor drives it: AddCommand (jobs 5, 6), undo and redo, the expert view's
-    /// ValidSyntax (job 11), the tab status (job 8) and the non-CBS highlight (job 15).
+    /// The task viewer as TaskEditor drives it: AddCommand, undo and redo, the expert view's ValidSyntax,
+    /// the tab status and the non-CBS highlight.
     /// </summary>
     public class TaskViewerTests
     {
